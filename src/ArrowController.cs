@@ -74,10 +74,10 @@ public class ArrowController : PoolableMonoBehaviour
 			// Arrows that are no longer flying, such as ones bouncing off metal, are kept until
 			// they fall far below the view.
 			if (viewportPosition.y < -10) {
-				PoolManager.Instance.Release (this.gameObject.name, this.gameObject);
+				PoolManager.Instance.Release (this.gameObject.name, this.gameObject, false);
 			}
 		} else if (viewportPosition.x > 1.5f || viewportPosition.x < -0.5f || viewportPosition.y > 1.25f || viewportPosition.y < -5f) {
-			PoolManager.Instance.Release(this.gameObject.name, this.gameObject);
+			PoolManager.Instance.Release(this.gameObject.name, this.gameObject, false);
 		}
 	}
 		
@@ -99,7 +99,7 @@ public class ArrowController : PoolableMonoBehaviour
 				newArrow.transform.SetParent (collider.gameObject.transform);
 				newArrow.GetComponent<AudioSource>().PlayOneShot(this.ArrowHitSound);
 
-				PoolManager.Instance.Release (this.gameObject.name, this.gameObject);
+				PoolManager.Instance.Release (this.gameObject.name, this.gameObject, false);
 			}
 			// This runs even when the arrow is not flying, so any touch by an arrow kills the
 			// destructible.

@@ -57,6 +57,7 @@ public class MenuManager : MonoBehaviour {
     private const int _blackBeltLimit = 314; //MAGIC NUMBER
     private int _checkForAdsAttempt; // If is higher than _checkForAdsAttemptsToAlert alert the player
     private const int _checkForAdsAttemptsToAlert = 4;
+    private Coroutine _returnFromShare;
 
 	private void Awake () {
         //Set SingletonMonoBehaviour<GameManager>.Instance sprites
@@ -323,7 +324,7 @@ public class MenuManager : MonoBehaviour {
         }
 	}
 
-    void OnApplicationPaused(bool paused) {
+    void OnApplicationPause(bool paused) {
 
         if(!paused){
             CloseSharePanel();
@@ -364,9 +365,8 @@ public class MenuManager : MonoBehaviour {
             //disable included image in photo
             SharableIcon.SetActive(false);
 
-            // A new StopCoroutine(ReturnFromShare()) call creates a new enumerator, so an earlier
-            // ReturnFromShare may still be running.
-            StopCoroutine(ReturnFromShare());
+            // Stops the ReturnFromShare still running from an earlier share.
+            if (_returnFromShare != null) StopCoroutine(_returnFromShare);
             ShareWaitingText.SetActive(true);
             this.CloseSharePanelButton.SetActive(false);
             ShareLoadingPanel.SetActive(true);
@@ -381,7 +381,7 @@ public class MenuManager : MonoBehaviour {
             float scale = FindObjectOfType<Canvas>().scaleFactor;
             shareScript.ShareScreenshot(I18N.Instance.Get("ShareMessage"), I18N.Instance.Get("ShareSubject"),captureArea,scale);
 
-            StartCoroutine(ReturnFromShare());
+            _returnFromShare = StartCoroutine(ReturnFromShare());
         }
 
     }

@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using UnityEngine.UI;
+
+/// <summary>
+/// Does the engine's part for the game: loads the first scene, steps frames of 1/60 s, turns typed
+/// commands into a player's input and prints what happens and what the screen shows.
+/// </summary>
+public class Host
+{
+    public const float FrameTime = 1f / 60f;
+    readonly TextWriter _out;
+    int _sharedSeen;
+
+    public Host(TextWriter output, string dataDir, RuntimePlatform platform, string scene = "Splash")
+    {
+        _out = output;
+        Engine.Reset();
+        Advertisement.Reset();
+        AndroidJavaObject.Calls.Clear();
+        Application.persistentDataPath = dataDir;
+        Application.platform = platform;
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Engine.Event += Print;
+        Scenes.Register();
+        LevelScenes.RegisterAssets();
+        Engine.LoadNow(scene);
+    }
+
+    void Print(string text) => _out.WriteLine(text);
+
+    /// <summary>Runs frames for the given seconds of game time.</summary>
+    public void Wait(float seconds)
+    {
+        for (int i = 0; i < Math.Max(1, (int)Math.Round(seconds / FrameTime)) && !Engine.QuitRequested; i++) Frame();
+    }
+
+    void Frame()
+    {
+        Engine.Step(FrameTime);
+        var calls = AndroidJavaObject.Calls;
+        for (; _sharedSeen < calls.Count; _sharedSeen++)
+            if (calls[_sharedSeen].Contains("startActivity")) Print("Shared: " + string.Join("; ", calls.Skip(_sharedSeen - 9 < 0 ? 0 : _sharedSeen - 9).Take(10).Where(c => c.Contains("putExtra"))));
+    }
+
+    /// <summary>Runs one typed command; false once the game has quit.</summary>
+    public bool Run(string line)
+    {
+        var p = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (p.Length == 0 || p[0].StartsWith("#")) return true;
+        float F(int i) => float.Parse(p[i], CultureInfo.InvariantCulture);
+        switch (p[0])
+        {
+            case "wait": Wait(F(1)); break;
+            case "show": _out.Write(Show()); break;
+            case "click": Click(p[1]); break;
+            case "slide": Control<Slider>(p[1], s => s.value = F(2)); break;
+            case "choose": Control<Dropdown>(p[1], d => d.value = (int)F(2)); break;
+            case "tap": Drag(F(1), F(2), F(1), F(2), FrameTime); break;
+            case "hold": Drag(F(1), F(2), F(1), F(2), F(3)); break;
+            case "drag": Drag(F(1), F(2), F(3), F(4), F(5)); break;
+            case "key": Input.ReleaseKey(KeyCode.Escape); Frame(); break;
+            case "focus": Engine.SendToAll("OnApplicationPause", false); Engine.SendToAll("OnApplicationFocus", true); Frame(); break;
+            case "device": Device(p[1]); break;
+            case "ad": Advertisement.NextResult = p[1] == "skipped" ? ShowResult.Skipped : p[1] == "failed" ? ShowResult.Failed : ShowResult.Finished; break;
+            case "network": Application.internetReachability = p[1] == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork; break;
+            default: Print("Unknown command: " + line); break;
+        }
+        return !Engine.QuitRequested;
+    }
+
+    static void Device(string how)
+    {
+        Input.deviceOrientation = how == "flat" ? DeviceOrientation.FaceUp : how == "upsidedown" ? DeviceOrientation.PortraitUpsideDown : DeviceOrientation.Portrait;
+        Input.acceleration = how == "flat" ? new Vector3(0, 0, -1) : how == "upsidedown" ? new Vector3(0, 1, 0) : new Vector3(0, -1, 0);
+    }
+
+    void Click(string name)
+    {
+        var button = Named<Button>(name);
+        if (button == null) Print("No button to click: " + name);
+        else if (!button.interactable || !button.enabled) Print("Button is not interactable: " + name);
+        else { button.onClick.Invoke(); Frame(); }
+    }
+
+    void Control<T>(string name, Action<T> set) where T : Component
+    {
+        var control = Named<T>(name);
+        if (control == null) Print("No " + typeof(T).Name.ToLowerInvariant() + ": " + name);
+        else { set(control); Frame(); }
+    }
+
+    static T Named<T>(string name) where T : Component => GameObject.FindObjectsOfType<T>().FirstOrDefault(c => c.name == name);
+
+    /// <summary>One finger (the mouse where the platform has no touch) from one point to another over seconds.</summary>
+    void Drag(float x1, float y1, float x2, float y2, float seconds)
+    {
+        int frames = Math.Max(1, (int)Math.Round(seconds / FrameTime));
+        for (int i = 0; i <= frames + 1; i++)
+        {
+            float t = Math.Min(1f, (float)i / frames);
+            var pos = new Vector2(x1 + (x2 - x1) * t, y1 + (y2 - y1) * t);
+            bool up = i == frames + 1;
+            var phase = i == 0 ? TouchPhase.Began : up ? TouchPhase.Ended : x1 == x2 && y1 == y2 ? TouchPhase.Stationary : TouchPhase.Moved;
+            if (Input.touchSupported) Input.SetTouches(new Touch { fingerId = 0, position = pos, phase = phase });
+            else Input.SetMouse(pos, !up);
+            Frame();
+        }
+        Input.SetTouches();
+        Input.SetMouse(Input.mousePosition, false);
+    }
+
+    /// <summary>What the screen shows: scene, texts, open panels, the ninja, the gold.</summary>
+    public string Show()
+    {
+        var sb = new StringBuilder();
+        sb.AppendLine("Scene: " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        foreach (var text in GameObject.FindObjectsOfType<Text>().Where(t => !string.IsNullOrEmpty(t.text) && t.color.a > 0.01f))
+            sb.AppendLine("  " + text.name + ": " + text.text.Replace(Environment.NewLine, " / ").Replace("\n", " / "));
+        var panels = GameObject.FindObjectsOfType<GameObject>().Where(g => g.name.EndsWith("Panel")).Select(g => g.name);
+        sb.AppendLine("Panels: " + string.Join(", ", panels));
+        var ninja = GameObject.FindObjectOfType<NinjaController>();
+        if (ninja != null)
+        {
+            var state = typeof(NinjaController).GetField("_state", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(ninja);
+            var body = ninja.GetComponent<Rigidbody2D>();
+            sb.AppendLine("Ninja: " + state + " at " + ninja.transform.position + " moving " + (body != null ? body.velocity.ToString() : "-"));
+        }
+        sb.AppendLine("Gold: " + PlayerPrefs.GetInt("PlayerGold"));
+        return sb.ToString();
+    }
+}

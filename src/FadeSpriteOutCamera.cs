@@ -1,0 +1,30 @@
+using UnityEngine;
+
+/// <summary>
+/// While enabled, fades the sprite out as it nears the centre of the main camera.
+/// </summary>
+public class FadeSpriteOutCamera : MonoBehaviour
+{
+    /// <summary>
+    /// Distance from the camera centre within which the sprite is fully invisible
+    /// </summary>
+    public float InvisibleDistance = 2f;
+    /// <summary>
+    /// Distance from the camera centre beyond which the sprite is fully visible
+    /// </summary>
+    public float VisibleDistance = 4f;
+
+    private SpriteRenderer _spriteRenderer;
+
+    void Awake()
+    {
+        _spriteRenderer = GetComponent<SpriteRenderer>();
+    }
+
+    void LateUpdate()
+    {
+        float distance = Vector2.Distance(transform.position, Camera.main.transform.position);
+        Color color = _spriteRenderer.color;
+        _spriteRenderer.color = new Color(color.r, color.g, color.b, Mathf.InverseLerp(InvisibleDistance, VisibleDistance, distance));
+    }
+}
