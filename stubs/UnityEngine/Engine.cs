@@ -68,7 +68,7 @@ namespace UnityEngine
             foreach (var go in _objects.ToList()) go._destroyed = true;
             foreach (var c in _behaviours) c._destroyed = true;
             _objects.Clear(); _behaviours.Clear(); _coroutines.Clear(); _destroyQueue.Clear(); _scenes.Clear(); Assets.Clear();
-            _pendingScene = -1; QuitRequested = false; ActiveScene = default;
+            _pendingScene = -1; QuitRequested = false; ActiveScene = default; Event = null;
             Time.Reset();
             Input.Reset();
         }
