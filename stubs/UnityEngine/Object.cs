@@ -117,11 +117,11 @@ namespace UnityEngine
             Collect(transform, includeInactive, list);
             return list.ToArray();
         }
+        /// <summary>The object itself always; below it, only objects active themselves unless inactive ones are asked for.</summary>
         static void Collect<T>(Transform t, bool inactive, List<T> list)
         {
-            if (!inactive && !t.gameObject.activeInHierarchy) return;
             list.AddRange(t.gameObject.GetComponents<T>());
-            foreach (var child in t._children) Collect(child, inactive, list);
+            foreach (var child in t._children) if (inactive || child.gameObject._activeSelf) Collect(child, inactive, list);
         }
         public T GetComponentInParent<T>()
         {
