@@ -10,17 +10,18 @@ using UnityEngine.UI;
 /// <summary>The level scenes: one shaft layout serves every level.</summary>
 public static class LevelScenes
 {
-    const float HalfWidth = 2.5f, LevelHeight = 60f, DojoHeight = 21f, StartX = -2.1f;
+    const float HalfWidth = 2.5f, LevelHeight = 58f, DojoHeight = 21f, StartX = -2.1f;
     static GameObject _playerStar, _enemyStar, _arrow, _explosion, _wallHit, _tap, _singleTap, _singleHold;
 
     /// <summary>What the shaft holds, bottom to top. A full jump from wall to wall climbs 6 units: the ninja grips
-    /// the right wall at 6.5 and 18.5, the left one at 12.5 and 24.5, then rides the chain wall up from 30.</summary>
+    /// the right wall at 6.5 and 18.5, the left one at 12.5 and 24.5, rides the chain wall up from 30, grips the
+    /// left wall at 36 (the button), the right one at 42, the flying wall at 47, then 53 and the roof at 58.</summary>
     static readonly (string Kind, float X, float Y)[] Shaft =
     {
-        ("Coil", 1.9f, 0.2f), ("PowerUpShuriken", 2.1f, 6.5f), ("Enemy", -1.9f, 9.5f), ("Guard", 0f, 10.9f),
+        ("Coil", 1.9f, 0.2f), ("Saw", -1.9f, 4.5f), ("PowerUpShuriken", 2.1f, 6.5f), ("Enemy", -1.9f, 9.2f), ("Guard", 0f, 10.9f),
         ("PowerUpArrow", -2.1f, 12.5f), ("Enemy", 1.9f, 15.5f), ("PowerUpSmokeBomb", 2.1f, 18.5f),
-        ("Saw", -1.9f, 21.5f), ("Enemy", 1.9f, 26f), ("ChainWall", 2.2f, 31f), ("Button", -2.35f, 36.5f),
-        ("Enemy", -1.9f, 43f), ("FlyingWall", 0f, 50.5f), ("Enemy", -1.9f, 52f), ("Kusarigama", 1.5f, 53f),
+        ("Saw", -1.9f, 21.5f), ("ChainWall", 2.2f, 31f), ("Enemy", -1.9f, 33f), ("Button", -2.35f, 36.5f),
+        ("Kusarigama", -1.8f, 41f), ("Enemy", 1.9f, 45f), ("FlyingWall", -2.2f, 46.5f), ("Enemy", -1.9f, 53f),
     };
 
     /// <summary>The demo of each dojo: the hand's drags (x, y, seconds; the first at a time), its taps and holds (x, y, time).</summary>
@@ -28,8 +29,8 @@ public static class LevelScenes
     {
         [1] = (Jumps(1.2f, 1f), new Vector3[0], new Vector3[0]),
         [2] = (Jumps(1.2f, 1f), new[] { new Vector3(0, 10.9f, 1.8f) }, new Vector3[0]),
-        [3] = (Jumps(2f, 1f), new[] { new Vector3(-1.9f, 9.5f, 2f) }, new Vector3[0]),
-        [4] = (Jumps(1.2f, 2.5f), new Vector3[0], new[] { new Vector3(1.9f, 15.5f, 3f) }),
+        [3] = (Jumps(2f, 1f), new[] { new Vector3(-1.9f, 9.2f, 2f) }, new Vector3[0]),
+        [4] = (Jumps(1.2f, 2.5f), new Vector3[0], new[] { new Vector3(2.5f, 17.8f, 3f) }),
         [5] = (Jumps(1.2f, 2.5f), new Vector3[0], new[] { new Vector3(-1f, 13f, 2.5f) }),
         [6] = (Jumps(1.2f, 1f), new[] { new Vector3(0, 10.9f, 1.8f) }, new Vector3[0]),
     };
@@ -49,7 +50,6 @@ public static class LevelScenes
             Make.Add<BoxCollider2D>(go, c => { c.isTrigger = true; c.size = new Vector2(0.3f, 0.3f); });
             go.AddComponent<AudioSource>();
             Clips(Make.Add<ArrowController>(go));
-            Dbg.Attach(go);
         });
         _explosion = Prefab("Explosion", go => { go.AddComponent<ParticleSystem>(); go.AddComponent<ExplosionController>(); });
         _wallHit = Prefab("WallHitParticles", go =>
@@ -85,7 +85,6 @@ public static class LevelScenes
         go.AddComponent<AudioSource>();
         go.AddComponent<GhostSprites>();
         Clips(Make.Add<ShurikenController>(go));
-        Dbg.Attach(go);
     });
 
     static Rigidbody2D Body(GameObject go, bool kinematic, float gravity = 0f) =>
@@ -109,6 +108,8 @@ public static class LevelScenes
         return go;
     }
 
+    /// <summary>Builds a level: the shaft (short for the dojos), the ninja, camera, canvas and what the shaft holds;
+    /// the bonus level has the floating ninja among moving targets instead.</summary>
     public static void Level(string name)
     {
         bool dojo = name.StartsWith("Dojo"), bonus = name.StartsWith("Bonus");
@@ -129,20 +130,29 @@ public static class LevelScenes
         music.tag = "Music";
         music.AddComponent<AudioSource>().clip = Make.Clip("LevelMusic");
 
-        foreach (var item in Shaft.Where(i => i.Y < height - 1))
-            Item(item.Kind, item.X, item.Y, ninja);
         if (bonus)
         {
             Item("PowerUpShuriken", 0, 4, ninja);
-            for (int i = 0; i < 6; i++)
-                Enemy(i % 2 == 0 ? -1.5f : 1.5f, 6 + i, ninja, e => { e.MovementDirection = new Vector2(i % 2 == 0 ? 3 : -3, 0); e.MovementDuration = 2 + i * 0.3f; });
+            for (int i = 0; i < 10; i++)
+                Enemy(i % 2 == 0 ? -1.8f : 1.8f, 6 + i * 0.5f, ninja, e =>
+                {
+                    e.ActivateShurikens = false;
+                    e.MovementDirection = new Vector2(i % 2 == 0 ? 3.6f : -3.6f, 0);
+                    e.MovementDuration = 1.5f + i * 0.2f;
+                });
         }
-        else if (!dojo)
+        else
+        {
+            bool shooting = name != "Dojo001";
+            foreach (var item in Shaft.Where(i => i.Y < height - 1))
+                Item(item.Kind == "Enemy" && !shooting ? "Guard" : item.Kind, item.X, item.Y, ninja);
+        }
+        if (!dojo && !bonus)
         {
             Item("Lightning", 0, -8, ninja);
             Item("Seeker", StartX, 0.51f, ninja);
         }
-        if (dojo) Tutorial(name, canvas, ninja);
+        if (dojo) Tutorial(name, canvas);
     }
 
     static void Item(string kind, float x, float y, NinjaController ninja)
@@ -162,7 +172,7 @@ public static class LevelScenes
                 break;
             case "Kusarigama":
                 var k = Make.Sprite("Kusarigama", Enemy(x, y, ninja, e => e.ActivateShurikens = false).transform);
-                Make.Add<CircleCollider2D>(k, c => { c.isTrigger = true; c.radius = 1f; });
+                Make.Add<CircleCollider2D>(k, c => { c.isTrigger = true; c.radius = 0.7f; });
                 k.AddComponent<KusarigamaController>();
                 break;
             case "Saw":
@@ -176,11 +186,10 @@ public static class LevelScenes
                 Block("Coil", null, x, y, 0.8f, 0.4f).AddComponent<CoilController>().Power = 700;
                 break;
             case "ChainWall":
-                Dbg.Attach(SpecialWall("ChainWall", x, y, 0.6f, 6f, 1.5f));
+                SpecialWall("ChainWall", x, y, 0.6f, 6f, 1.5f);
                 break;
             case "FlyingWall":
-                var fw = SpecialWall("FlyingWall", x, y, 1f, 0.4f, 0f); Dbg.Attach(fw);
-                Make.Add<FlyingSpecialWallController>(fw, f =>
+                Make.Add<FlyingSpecialWallController>(SpecialWall("FlyingWall", x, y, 0.6f, 3f, 0f), f =>
                 {
                     f.MovementDirection = new Vector2(0, 1.5f);
                     f.MovementDuration = 2;
@@ -189,7 +198,6 @@ public static class LevelScenes
                 break;
             case "Button":
                 var gate = Block("Gate", null, 1.2f, y + 4, 2.6f, 0.4f, "NeutralObstacle");
-                Dbg.Attach(gate);
                 var button = Block("Button", null, x, y, 0.3f, 2f, null, true);
                 Make.Add<ButtonController>(button, b =>
                 {
@@ -234,7 +242,6 @@ public static class LevelScenes
         Body(go, true);
         Make.Add<BoxCollider2D>(go, c => { c.isTrigger = true; c.size = new Vector2(0.8f, 1f); });
         go.AddComponent<FadeSpriteOutCamera>();
-        Dbg.Attach(go);
         return Make.Add<EnemyController>(go, e =>
         {
             e.Shuriken = _enemyStar;
@@ -266,6 +273,8 @@ public static class LevelScenes
         return wall;
     }
 
+    /// <summary>The ninja with every part its script uses. Colliders stay axis-aligned, so the sword's reach over a
+    /// whole swing is a trigger circle; its box is the body that falls when the ninja dies.</summary>
     static NinjaController Ninja(float x, float y)
     {
         var go = Make.Sprite("Ninja", null, x, y);
@@ -285,7 +294,7 @@ public static class LevelScenes
         }
         var sword = Part("sword", 0, 0, false);
         sword.tag = "Weapon";
-        Body(sword, true);
+        Body(sword, true).mass = 5;
         Make.Add<BoxCollider2D>(sword, c => c.size = new Vector2(0.2f, 1.2f));
         Make.Add<CircleCollider2D>(sword, c => { c.isTrigger = true; c.radius = 1.2f; });
         sword.AddComponent<AudioSource>();
@@ -298,7 +307,7 @@ public static class LevelScenes
             {
                 var piece = Make.Sprite("Fragment", set.transform, fx, fy);
                 piece.tag = "Fragment";
-                Body(piece, false, 1f);
+                Body(piece, false, 1f).mass = 5;
                 Make.Add<BoxCollider2D>(piece, c => c.size = new Vector2(0.25f, 0.25f));
             }
             return set;
@@ -335,9 +344,10 @@ public static class LevelScenes
         }));
     }
 
+    /// <summary>The camera following the ninja 3 units above, with the scrolling background inside out.</summary>
     static void Camera(float ninjaY)
     {
-        var go = Make.Obj("MainCamera", null, 0, ninjaY + 3);
+        var go = Make.Obj("MainCamera");
         go.transform.position = new Vector3(0, ninjaY + 3, -10);
         go.tag = "MainCamera";
         go.AddComponent<Camera>().orthographicSize = 5;
@@ -347,7 +357,7 @@ public static class LevelScenes
             c.CameraSpeedOnDelay = 8;
             c.DeactivateDelayAutomatically = true;
         });
-        var back = Make.Obj("Background", go.transform, 0, 0);
+        var back = Make.Obj("Background", go.transform);
         back.transform.localPosition = new Vector3(0, 0, 20);
         back.AddComponent<MeshFilter>();
         back.AddComponent<MeshRenderer>();
@@ -356,6 +366,7 @@ public static class LevelScenes
         back.AddComponent<ReverseNormals>();
     }
 
+    /// <summary>The level's canvas with every panel, text and button its controller uses.</summary>
     static CanvasController Canvas()
     {
         var canvas = Make.Canvas();
@@ -386,12 +397,12 @@ public static class LevelScenes
         Make.Button("MenuButton", c.EndLevelMsgPanel.transform, c.BackToMenu, null, 150, 100);
         c.CorrectiveTipPanel = Make.Panel("CorrectiveTipPanel", t);
         c.CorrectiveTipText = Make.Text("CorrectiveTipText", c.CorrectiveTipPanel.transform, null, 300, 500);
-        Make.Button("CloseTipButton", c.CorrectiveTipPanel.transform, c.CloseCorrectiveTipPanel, null, 300, 200);
+        Make.Button("CloseTipButton", c.CorrectiveTipPanel.transform, c.CloseCorrectiveTipPanel, "UI_Close", 300, 200);
         return c;
     }
 
-    /// <summary>The demo of each dojo: the hand's drags (x, y, seconds), taps and holds (x, y, time), and the release lead.</summary>
-    static void Tutorial(string name, CanvasController canvas, NinjaController ninja)
+    /// <summary>The dojo's tutorial: its demo, tips, hints and skip button; dojo 5 holds to teleport, the others to shoot.</summary>
+    static void Tutorial(string name, CanvasController canvas)
     {
         var panel = canvas.TutorialPanel.transform;
         Text Hidden(string textName, string key)
@@ -400,8 +411,7 @@ public static class LevelScenes
             text.enabled = false;
             return text;
         }
-        var go = Make.Obj("Tutorial");
-        var tutorial = go.AddComponent<TutorialController>();
+        var tutorial = Make.Obj("Tutorial").AddComponent<TutorialController>();
         int n = int.Parse(name.Substring(4));
         var demo = Demos[n];
         tutorial.CorrectiveTip = "Tutorial_" + name + "_CorrectiveTip";
