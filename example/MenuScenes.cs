@@ -221,7 +221,7 @@ public static class MenuScenes
         var costs = new Dictionary<int, int> { { 7, 100 }, { 9, 150 }, { 10, 200 }, { 11, 250 }, { 12, 300 }, { 13, 350 }, { 14, 400 }, { 15, 450 }, { 16, 500 } };
         for (int level = 1; level <= 16; level++)
             LevelButton(manager, content.transform, "Level_" + level, level, LevelNames[level - 1], costs.TryGetValue(level, out var cost) ? cost : 0, false);
-        LevelButton(manager, content.transform, "BonusLevel", 1001, "Bonus001", 0, true);
+        LevelButton(manager, content.transform, "BonusLevel", 0, "Bonus001", 0, true);
         Make.Button("BackButton", canvas, manager.BackToMenu, "UI_Back", 360, 60);
 
         manager.ErrorLevelSelectorPanel = Popup("ErrorLevelSelectorPanel", canvas, null, ("CloseErrorButton", manager.CloseErrorLevelSelectorPanel, "UI_Ok"));

@@ -70,6 +70,7 @@ namespace UnityEngine
             _objects.Clear(); _behaviours.Clear(); _coroutines.Clear(); _destroyQueue.Clear(); _scenes.Clear(); Assets.Clear();
             _pendingScene = -1; QuitRequested = false; ActiveScene = default; Event = null;
             Time.Reset();
+            Random.InitState(1);
             Input.Reset();
         }
 
