@@ -122,7 +122,7 @@ public class Host
     {
         var sb = new StringBuilder();
         sb.AppendLine("Scene: " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-        foreach (var text in GameObject.FindObjectsOfType<Text>().Where(t => !string.IsNullOrEmpty(t.text) && t.color.a > 0.01f))
+        foreach (var text in GameObject.FindObjectsOfType<Text>().Where(t => t.enabled && !string.IsNullOrEmpty(t.text) && t.color.a > 0.01f))
             sb.AppendLine("  " + text.name + ": " + text.text.Replace(Environment.NewLine, " / ").Replace("\n", " / "));
         var panels = GameObject.FindObjectsOfType<GameObject>().Where(g => g.name.EndsWith("Panel")).Select(g => g.name);
         sb.AppendLine("Panels: " + string.Join(", ", panels));

@@ -175,8 +175,7 @@ namespace UnityEngine
         {
             if (typeof(GameObject) == type) return SceneObjects();
             if (typeof(Component).IsAssignableFrom(type))
-                return SceneObjects().SelectMany(g => g._components).Where(c => type.IsInstanceOfType(c) && !c._destroyed
-                    && (!(c is Behaviour b) || b.enabled));
+                return SceneObjects().SelectMany(g => g._components).Where(c => type.IsInstanceOfType(c) && !c._destroyed);
             return Assets.Values.Where(type.IsInstanceOfType);
         }
 
