@@ -31,7 +31,17 @@ public class Host
         Engine.Event += Print;
         Scenes.Register();
         LevelScenes.RegisterAssets();
+        if (scene != "Splash") EnterDirectly(scene);
         Engine.LoadNow(scene);
+    }
+
+    /// <summary>A scene started directly finds what the scenes before it leave: the kept GameManager
+    /// (language loaded), with the level number the level selector would set.</summary>
+    static void EnterDirectly(string scene)
+    {
+        var manager = GameManager.Instance;
+        UnityEngine.Object.DontDestroyOnLoad(manager);
+        manager.CurrentLevel = manager.Levels.FirstOrDefault(l => l.Value == scene).Key;
     }
 
     void Print(string text) => _out.WriteLine(text);

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 /// <summary>The level scenes: one shaft layout serves every level.</summary>
@@ -114,7 +113,6 @@ public static class LevelScenes
     {
         bool dojo = name.StartsWith("Dojo"), bonus = name.StartsWith("Bonus");
         float height = dojo ? DojoHeight : LevelHeight;
-        if (!GameManager.HasInstance()) Make.Obj("DirectStart").AddComponent<DirectStart>();
 
         Block("Ground", null, 0, -0.5f, 2 * HalfWidth + 2, 1, "Ground").tag = "Ground";
         foreach (var side in new[] { -1, 1 })
@@ -429,17 +427,5 @@ public static class LevelScenes
         tutorial.SingleTapTracker = demo.Taps.ToList();
         tutorial.SingleHoldTracker = demo.Holds.ToList();
         tutorial.SecondsBeforeHoldEndsToShowRelease = n == 5 ? 0 : 0.5f;
-    }
-
-    /// <summary>A level started directly enters as the level selector would: its number from the level table, the manager kept across loads.</summary>
-    class DirectStart : MonoBehaviour
-    {
-        void Awake()
-        {
-            var manager = GameManager.Instance;
-            DontDestroyOnLoad(manager);
-            manager.CurrentLevel = manager.Levels.First(l => l.Value == SceneManager.GetActiveScene().name).Key;
-            Destroy(gameObject);
-        }
     }
 }
