@@ -34,17 +34,6 @@ static class Climb
         PlayerPrefsX.SetIntArray("MaxScoreLevels", a);
     }
 
-    /// <summary>Starts a scene with the engine's random numbers seeded, so enemies shoot the same way whichever test ran before.</summary>
-    public static Play Start(string scene, RuntimePlatform platform = RuntimePlatform.Android, Action<Play> before = null)
-    {
-        UnityEngine.Random.InitState(1);
-        return new Play(scene, platform, before);
-    }
-
-    public static string Today(int days = 0) => DateTime.Now.Date.AddDays(days).ToString("yyyyMMdd");
-
-    public static int Gold => PlayerPrefs.GetInt("PlayerGold");
-
     public static string Ninja(Play play) => play.Screen.Split('\n').First(l => l.StartsWith("Ninja:"));
 
     public static GameObject PoolOf(string prefab) => PoolManager.Instance.transform.Find(prefab).gameObject;
@@ -56,7 +45,7 @@ public class LevelJobTests
     [Fact]
     public void Job10_Level_ClimbToRoof_PaysFirstFinish_SavesBest_NextGoesToSelector()
     {
-        using var play = Climb.Start("Level001");
+        using var play = new Play("Level001");
         Climb.Shaft(play);
         var screen = play.Screen;
         Assert.Contains("Ninja: INACTIVE", screen);
@@ -64,7 +53,7 @@ public class LevelJobTests
         Assert.Contains("Time: 8 s", screen);
         Assert.Contains("First finish", screen);
         Assert.Contains("Gold acquired: 120", screen);
-        Assert.Equal(120, Climb.Gold);
+        Assert.Equal(120, Saves.Gold);
         Assert.Equal(70, Climb.Best(5));
         Assert.Contains("Scene loaded: LevelSelector", play.Do("click NextButton"));
     }
@@ -72,7 +61,7 @@ public class LevelJobTests
     [Fact]
     public void Job11_Tutorial_DemoThenNowYouTry_FinishedDojoChainsToNext()
     {
-        using var play = Climb.Start("Dojo001");
+        using var play = new Play("Dojo001");
         play.Do("wait 5");
         Assert.Contains("WatchAndLearnText: Watch and learn", play.Screen);
         Assert.Contains("WALLGRABBING", Climb.Ninja(play));
@@ -86,7 +75,7 @@ public class LevelJobTests
     [Fact]
     public void Job12_Bonus_FloatsWithoutGravity_EndsAt79s_PaysScoreByKills()
     {
-        using var play = Climb.Start("Bonus001");
+        using var play = new Play("Bonus001");
         play.Do("wait 3.5");
         Assert.Contains("Ninja: GROUND at (0.00, 4.00", play.Screen);
         play.Do("tap 360 900", "tap 360 900", "tap 360 900", "wait 0.3", "tap 200 800", "wait 74");
@@ -95,14 +84,14 @@ public class LevelJobTests
         var screen = play.Screen;
         Assert.Contains("Ninja: INACTIVE", screen);
         Assert.Contains("First finish: <color=#0000cd> 100 </color> / Enemies penalty: <color=red>-90", screen);
-        Assert.Equal(10, Climb.Gold);
+        Assert.Equal(10, Saves.Gold);
         Assert.Equal(10, PlayerPrefs.GetInt("BonusLevelScore"));
     }
 
     [Fact]
     public void Job13_UpsideDownLevel_TurnsCamera_MirrorsDrags_TurnsBackWhenPhoneIsTurned()
     {
-        using var play = Climb.Start("Level009");
+        using var play = new Play("Level009");
         play.Do("wait 3.5");
         Assert.Equal(180, Camera.main.transform.eulerAngles.z, 0);
         play.Do("drag 629 1024 569 880 0.1", "wait 0.7");
@@ -114,7 +103,7 @@ public class LevelJobTests
     [Fact]
     public void Job14_ThrownStar_KillsEnemy_ThenGoesBackToPool()
     {
-        using var play = Climb.Start("Level001");
+        using var play = new Play("Level001");
         play.Do("wait 3.5", "drag 91 256 151 400 0.1", "wait 0.6", "tap 117 653", "wait 1");
         Assert.Contains("WeaponCounter: 2x", play.Screen);
         Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<EnemyController>(), e => Math.Abs(e.transform.position.y - 9.2f) < 0.01f);

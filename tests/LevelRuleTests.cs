@@ -8,50 +8,50 @@ public class LevelRuleTests
     [Fact]
     public void Score_ReplayBehindBest_KeepsBest_PaysReplayBonusOncePerDay()
     {
-        using var play = Climb.Start("Level001", before: _ =>
+        using var play = new Play("Level001", before: _ =>
         {
             Climb.SaveBest((5, 90));
-            PlayerPrefs.SetString("LastReplayDateLevel5", Climb.Today(-1));
+            PlayerPrefs.SetString("LastReplayDateLevel5", Saves.Day(-1));
         });
         Climb.Shaft(play);
         var screen = play.Screen;
         Assert.Contains("20 points behind your best", screen);
         Assert.Contains("Gold acquired: 20", screen);
-        Assert.Equal(20, Climb.Gold);
+        Assert.Equal(20, Saves.Gold);
         Assert.Equal(90, Climb.Best(5));
-        Assert.Equal(Climb.Today(), PlayerPrefs.GetString("LastReplayDateLevel5"));
+        Assert.Equal(Saves.Day(), PlayerPrefs.GetString("LastReplayDateLevel5"));
         UnityEngine.Random.InitState(1);
         play.Do("click ReplayButton");
         Climb.Shaft(play);
         Assert.Contains("Gold acquired: 0", play.Screen);
-        Assert.Equal(20, Climb.Gold);
+        Assert.Equal(20, Saves.Gold);
     }
 
     [Fact]
     public void Score_UpsideDownLevelWithPhoneLyingFlat_IsHalved()
     {
-        using var play = Climb.Start("Level009");
+        using var play = new Play("Level009");
         play.Do("device flat");
         Climb.Shaft(play, upsideDown: true);
         Assert.Contains("Half score: the phone was lying flat.", play.Screen);
         Assert.Equal(35, Climb.Best(15));
-        Assert.Equal(85, Climb.Gold);
+        Assert.Equal(85, Saves.Gold);
     }
 
     [Fact]
     public void Score_BonusReplay_PaysOnlyTheImprovementInKills()
     {
-        using var play = Climb.Start("Bonus001", before: _ => PlayerPrefs.SetInt("BonusLevelScore", 5));
+        using var play = new Play("Bonus001", before: _ => PlayerPrefs.SetInt("BonusLevelScore", 5));
         play.Do("wait 3.5", "tap 360 900", "tap 360 900", "tap 360 900", "wait 0.3", "tap 200 800", "wait 81");
         Assert.Contains("Gold acquired: 5", play.Screen);
-        Assert.Equal(5, Climb.Gold);
+        Assert.Equal(5, Saves.Gold);
         Assert.Equal(10, PlayerPrefs.GetInt("BonusLevelScore"));
     }
 
     [Fact]
     public void Drag_WithTheMouse_JumpsWhereThereIsNoTouch()
     {
-        using var play = Climb.Start("Level001", RuntimePlatform.LinuxPlayer);
+        using var play = new Play("Level001", RuntimePlatform.LinuxPlayer);
         play.Do("wait 3.5", "drag 91 256 151 400 0.1", "wait 0.7");
         Assert.Contains("Ninja: WALLGRABBING at (2.5", play.Screen);
     }
@@ -59,7 +59,7 @@ public class LevelRuleTests
     [Fact]
     public void Pool_MoreStarsThanItHolds_GrowsAndTakesThemAllBack()
     {
-        using var play = Climb.Start("Bonus001");
+        using var play = new Play("Bonus001");
         play.Do("wait 3.5");
         for (int i = 0; i < 8; i++) play.Do("tap 700 256", "wait 0.05");
         Assert.Contains("WeaponCounter: 32x", play.Screen);
