@@ -41,8 +41,6 @@ namespace UnityEngine
 
         /// <summary>Adds a scene to the build list with the code that builds it.</summary>
         public static void RegisterScene(string name, Action builder) => _scenes.Add(new KeyValuePair<string, Action>(name, builder));
-        public static int SceneCount => _scenes.Count;
-        public static string SceneName(int index) => _scenes[index].Key;
         public static int SceneIndex(string name) => _scenes.FindIndex(s => s.Key == name);
 
         /// <summary>Makes an asset of a built object: outside every scene, no messages, found by Resources under path.</summary>
@@ -91,7 +89,6 @@ namespace UnityEngine
                 DestroyNow(go);
             _destroyQueue.RemoveAll(p => p.Key == null);
             ActiveScene = new Scene(_scenes[index].Key, index);
-            Time.LevelLoaded();
             int first = _objects.Count;
             _building = true;
             try { _scenes[index].Value(); }

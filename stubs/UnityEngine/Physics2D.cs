@@ -46,7 +46,6 @@ namespace UnityEngine
     {
         public bool isTrigger;
         public Vector2 offset;
-        public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
     }
 
     public class BoxCollider2D : Collider2D
@@ -85,7 +84,6 @@ namespace UnityEngine
             "Wall", "SpecialWall", "Ground", "Obstacle", "NeutralObstacle", "WallTop", "Player", "Enemy" };
 
         public static int NameToLayer(string layerName) => layerName == null ? -1 : System.Array.IndexOf(_names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < _names.Length ? _names[layer] ?? "" : "";
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;

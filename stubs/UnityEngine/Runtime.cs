@@ -12,25 +12,16 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - _levelLoad;
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; private set; }
-        static float _levelLoad;
 
         internal static void Advance(float dt)
         {
-            unscaledDeltaTime = dt;
-            unscaledTime += dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
             frameCount++;
         }
-        internal static void LevelLoaded() => _levelLoad = time;
-        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = _levelLoad = 0; timeScale = 1; frameCount = 0; }
+        internal static void Reset() { time = deltaTime = 0; timeScale = 1; frameCount = 0; }
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -41,9 +32,7 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     /// <summary>Input as the start sets it for each frame.</summary>
@@ -54,10 +43,8 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> _keysUp = new HashSet<KeyCode>();
 
         public static bool touchSupported => Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer;
-        public static bool multiTouchEnabled { get; set; } = true;
         public static int touchCount => _touches.Length;
         public static Touch[] touches => _touches.ToArray();
-        public static Touch GetTouch(int index) => _touches[index];
         public static Vector3 mousePosition { get; set; }
         public static Vector3 acceleration { get; set; } = new Vector3(0, -1, 0);
         public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.Portrait;
@@ -78,7 +65,7 @@ namespace UnityEngine
         internal static void Reset() { _touches = new Touch[0]; _mouse = _mouseBefore = false; _keysUp.Clear(); acceleration = new Vector3(0, -1, 0); deviceOrientation = DeviceOrientation.Portrait; }
     }
 
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+    public static class SleepTimeout { public const int NeverSleep = -1; }
 
     public static class Screen
     {
@@ -100,7 +87,6 @@ namespace UnityEngine
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; }
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "game-data");
-        public static bool isMobilePlatform => Input.touchSupported;
 
         public static SystemLanguage systemLanguage
         {
@@ -165,7 +151,6 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue = 0f) => Get(key, defaultValue);
         public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
         public static void DeleteAll() { Values.Clear(); Save(); }
 
         public static void Save()
@@ -214,8 +199,6 @@ namespace UnityEngine
     {
         public static bool Verbose = Environment.GetEnvironmentVariable("GAME_DEBUG") == "1";
         public static void Log(object message) { if (Verbose) Console.Error.WriteLine(message); }
-        public static void LogWarning(object message) => Log(message);
-        public static void LogError(object message) => Log(message);
     }
 
     public class TextAsset : Object
@@ -241,11 +224,9 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         Material _material = new Material();
         public Material material { get => _material; set => _material = value; }
         public Material[] materials => new[] { _material };
-        public Material sharedMaterial => _material;
     }
 
     public class SpriteRenderer : Renderer
@@ -253,14 +234,12 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
 
     public class MeshRenderer : Renderer { }
 
     public class Mesh : Object
     {
-        public Vector3[] vertices = new Vector3[0];
         public Vector3[] normals = new Vector3[0];
         int[][] _triangles = { new int[0] };
         public int subMeshCount => _triangles.Length;
@@ -272,17 +251,11 @@ namespace UnityEngine
     public class MeshFilter : Component { public Mesh mesh = new Mesh(); }
     public class MeshCollider : Component { public Mesh sharedMesh; }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
-
     /// <summary>Orthographic projection honouring position, size and z rotation.</summary>
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
-        public Color backgroundColor = Color.black;
         public float aspect => (float)Screen.width / Screen.height;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
 
         public static Camera main => Engine.SceneObjects().Where(g => g.tag == "MainCamera").Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
 
@@ -312,7 +285,6 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f;
         public bool loop;
-        public Audio.AudioMixerGroup outputAudioMixerGroup;
         public bool isPlaying { get; private set; }
         /// <summary>Stand-in: the clips started, newest last.</summary>
         public readonly List<AudioClip> Played = new List<AudioClip>();
@@ -339,6 +311,5 @@ namespace UnityEngine
         public void Play() => _stopAt = Time.time + duration;
         public void Stop() => _stopAt = -1f;
         public bool IsAlive() => isPlaying;
-        public bool IsAlive(bool withChildren) => isPlaying;
     }
 }

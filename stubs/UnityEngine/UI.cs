@@ -13,7 +13,6 @@ namespace UnityEngine
     {
         public Vector2 sizeDelta = new Vector2(100, 100);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
-        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
         public void GetWorldCorners(Vector3[] corners)
         {
@@ -47,7 +46,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> _listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => _listeners.Add(call);
-        public void RemoveAllListeners() => _listeners.Clear();
         public void Invoke() { foreach (var l in _listeners.ToList()) l(); }
     }
 
@@ -55,7 +53,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T>> _listeners = new List<UnityAction<T>>();
         public void AddListener(UnityAction<T> call) => _listeners.Add(call);
-        public void RemoveAllListeners() => _listeners.Clear();
         public void Invoke(T arg) { foreach (var l in _listeners.ToList()) l(arg); }
     }
 }
@@ -67,7 +64,6 @@ namespace UnityEngine.UI
     public class Graphic : MonoBehaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
         public RectTransform rectTransform => transform as RectTransform;
     }
 
@@ -81,17 +77,14 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite;
-        public float fillAmount = 1f;
     }
 
-    public class Shadow : MonoBehaviour { public Color effectColor = Color.black; }
-    public class Outline : Shadow { }
+    public class Outline : MonoBehaviour { }
 
     public class Selectable : MonoBehaviour
     {
         public bool interactable = true;
         public bool IsActive() => isActiveAndEnabled;
-        public bool IsInteractable() => interactable;
     }
 
     public class Button : Selectable
@@ -150,7 +143,6 @@ namespace UnityEngine.UI
     {
         public RectTransform content;
         public float verticalNormalizedPosition = 1f;
-        public float horizontalNormalizedPosition;
     }
 }
 
@@ -170,17 +162,11 @@ namespace UnityEngine.SceneManagement
         internal Scene(string name, int index) { this.name = name; buildIndex = index; }
         public string name { get; }
         public int buildIndex { get; }
-        public bool IsValid() => name != null;
     }
 
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone => true;
-        public float progress => 1f;
-        public bool allowSceneActivation { get; set; } = true;
     }
-
-    public enum LoadSceneMode { Single, Additive }
 
     /// <summary>Loads at the end of the frame through the builders the start registered.</summary>
     public static class SceneManager
@@ -190,14 +176,11 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(int sceneBuildIndex) => Engine.RequestLoad(sceneBuildIndex);
         public static AsyncOperation LoadSceneAsync(string sceneName) { LoadScene(sceneName); return new AsyncOperation(); }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { LoadScene(sceneBuildIndex); return new AsyncOperation(); }
-        public static int sceneCountInBuildSettings => Engine.SceneCount;
     }
 }
 
 namespace UnityEngine.Audio
 {
-    public class AudioMixerGroup : Object { }
-
     /// <summary>Keeps the exposed floats asked for.</summary>
     public class AudioMixer : Object
     {
