@@ -29,6 +29,7 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
         static bool _building;
         static int _pendingScene = -1;
+        static bool _afterUpdate;
 
         /// <summary>The scene loaded now.</summary>
         public static Scene ActiveScene { get; private set; }
@@ -94,7 +95,7 @@ namespace UnityEngine
             try { _scenes[index].Value(); }
             finally { _building = false; }
             foreach (var go in _objects.Skip(first).ToList())
-                if (go.activeInHierarchy) foreach (var mb in Behaviours(go)) AwakeAndEnable(mb);
+                if (go.activeInHierarchy) foreach (var mb in Behaviours(go)) if (!mb._awoken) AwakeAndEnable(mb);
             Report("Scene loaded: " + ActiveScene.name);
         }
 
@@ -102,6 +103,7 @@ namespace UnityEngine
         public static void Step(float dt)
         {
             Time.Advance(dt);
+            _afterUpdate = false;
             Input.BeginFrame();
             if (Time.deltaTime > 0) Physics2D.Step(Time.deltaTime);
             foreach (var mb in _behaviours.ToList())
@@ -110,6 +112,7 @@ namespace UnityEngine
                     mb._started = true;
                     Call(mb, "Start");
                 }
+            _afterUpdate = true;
             ForEachEnabled("Update");
             RunCoroutines(false);
             ForEachEnabled("LateUpdate");
@@ -189,7 +192,15 @@ namespace UnityEngine
         {
             if (!Live(mb) || !mb.gameObject.activeInHierarchy) return;
             if (!mb._awoken) { mb._awoken = true; Call(mb, "Awake"); }
-            if (Live(mb) && mb.enabled && mb.gameObject.activeInHierarchy) Call(mb, "OnEnable");
+            if (Live(mb) && mb.enabled && mb.gameObject.activeInHierarchy) Enable(mb, true);
+        }
+
+        /// <summary>OnEnable, or OnDisable for a script that had OnEnable.</summary>
+        static void Enable(MonoBehaviour mb, bool on)
+        {
+            if (mb._onEnabled == on) return;
+            mb._onEnabled = on;
+            Call(mb, on ? "OnEnable" : "OnDisable");
         }
 
         internal static void Activate(GameObject go)
@@ -205,7 +216,7 @@ namespace UnityEngine
             foreach (var mb in Behaviours(go))
             {
                 StopCoroutines(mb, null);
-                if (mb._awoken && mb.enabled) Call(mb, "OnDisable");
+                Enable(mb, false);
             }
             foreach (var child in go.transform._children.ToList()) if (child.gameObject._activeSelf) Deactivate(child.gameObject);
         }
@@ -213,7 +224,7 @@ namespace UnityEngine
         internal static void EnabledChanged(Behaviour b)
         {
             if (!(b is MonoBehaviour mb) || _building || !mb._awoken || !mb.gameObject.activeInHierarchy) return;
-            Call(mb, mb.enabled ? "OnEnable" : "OnDisable");
+            Enable(mb, mb.enabled);
         }
 
         internal static void RequestDestroy(Object obj, float t)
@@ -237,7 +248,7 @@ namespace UnityEngine
                 if (c is MonoBehaviour mb)
                 {
                     StopCoroutines(mb, null);
-                    if (mb._awoken && mb.enabled && mb.gameObject.activeInHierarchy) Call(mb, "OnDisable");
+                    Enable(mb, false);
                     if (mb._awoken) Call(mb, "OnDestroy");
                     _behaviours.Remove(mb);
                 }
@@ -283,6 +294,7 @@ namespace UnityEngine
             var y = co._routine.Current;
             if (y is WaitForSeconds w) y = Time.time + w._seconds;
             co._current = y;
+            co._resumeFrame = Time.frameCount + (_afterUpdate ? 1 : 0);
         }
 
         static bool Ready(Coroutine co, bool endOfFrame)
@@ -296,7 +308,7 @@ namespace UnityEngine
                 case WaitWhile ww: return !ww._predicate();
                 case WaitUntil wu: return wu._predicate();
                 case Coroutine other: return other._done || other._stopped;
-                default: return true;
+                default: return Time.frameCount >= co._resumeFrame;
             }
         }
 

@@ -165,7 +165,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        [NonSerialized] internal bool _awoken, _started;
+        [NonSerialized] internal bool _awoken, _started, _onEnabled;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine._stopped = true; }
@@ -177,6 +177,7 @@ namespace UnityEngine
         internal MonoBehaviour _owner;
         internal IEnumerator _routine;
         internal object _current;
+        internal int _resumeFrame;
         internal bool _stopped, _done;
     }
 
@@ -263,11 +264,16 @@ namespace UnityEngine
         public Vector3 up { get => rotation * Vector3.up; }
         public Vector3 forward => rotation * Vector3.forward;
 
-        public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
+        public Vector3 TransformPoint(Vector3 p)
+        {
+            var local = localPosition + localRotation * Vector3.Scale(localScale, p);
+            return _parent == null ? local : _parent.TransformPoint(local);
+        }
         public Vector3 InverseTransformPoint(Vector3 p)
         {
-            var s = lossyScale; var v = Quaternion.Inverse(rotation) * (p - position);
-            return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
+            if (_parent != null) p = _parent.InverseTransformPoint(p);
+            var v = Quaternion.Inverse(localRotation) * (p - localPosition);
+            return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         }
 
         public void Rotate(Vector3 euler, Space space = Space.Self)
