@@ -18,6 +18,7 @@ public class Host
     public const float FrameTime = 1f / 60f;
     readonly TextWriter _out;
     int _sharedSeen;
+    Dictionary<GameObject, string> _poses = new Dictionary<GameObject, string>();
 
     public Host(TextWriter output, string dataDir, RuntimePlatform platform, string scene = "Splash")
     {
@@ -36,12 +37,12 @@ public class Host
     }
 
     /// <summary>A scene started directly finds what the scenes before it leave: the kept GameManager
-    /// (language loaded), with the level number the level selector would set.</summary>
+    /// (language loaded), with the level number the level selector would set, -1 outside the menu.</summary>
     static void EnterDirectly(string scene)
     {
         var manager = GameManager.Instance;
         UnityEngine.Object.DontDestroyOnLoad(manager);
-        manager.CurrentLevel = manager.Levels.FirstOrDefault(l => l.Value == scene).Key;
+        manager.CurrentLevel = scene == "Menu" ? 0 : manager.Levels.Where(l => l.Value == scene).Select(l => l.Key).DefaultIfEmpty(-1).First();
     }
 
     void Print(string text) => _out.WriteLine(text);
@@ -127,7 +128,14 @@ public class Host
         Input.SetMouse(Input.mousePosition, false);
     }
 
-    /// <summary>What the screen shows: scene, texts, open panels, the ninja, the gold.</summary>
+    static string Pose(Transform t)
+    {
+        var e = t.eulerAngles;
+        var pose = t.position + FormattableString.Invariant($" turned ({Mathf.RoundToInt(e.x)}, {Mathf.RoundToInt(e.y)}, {Mathf.RoundToInt(e.z)})");
+        return t.localScale == Vector3.one ? pose : pose + " scaled " + t.localScale;
+    }
+
+    /// <summary>What the screen shows: scene, texts, open panels, what moved since the last show, the camera, the ninja, the gold.</summary>
     public string Show()
     {
         var sb = new StringBuilder();
@@ -136,6 +144,12 @@ public class Host
             sb.AppendLine("  " + text.name + ": " + text.text.Replace(Environment.NewLine, " / ").Replace("\n", " / "));
         var panels = GameObject.FindObjectsOfType<GameObject>().Where(g => g.name.EndsWith("Panel")).Select(g => g.name);
         sb.AppendLine("Panels: " + string.Join(", ", panels));
+        var poses = GameObject.FindObjectsOfType<GameObject>().Where(g => g.GetComponent<SpriteRenderer>() != null || g.GetComponent<Image>() != null)
+            .ToDictionary(g => g, g => Pose(g.transform));
+        var moved = poses.Where(p => _poses.TryGetValue(p.Key, out var before) && before != p.Value).Select(p => p.Key.name + " " + p.Value);
+        if (moved.Any()) sb.AppendLine("Moved since the last show: " + string.Join(", ", moved));
+        _poses = poses;
+        if (Camera.main != null) sb.AppendLine("Camera: " + Pose(Camera.main.transform));
         var ninja = GameObject.FindObjectOfType<NinjaController>();
         if (ninja != null)
         {

@@ -357,7 +357,7 @@ public static class LevelScenes
         });
         var back = Make.Obj("Background", go.transform);
         back.transform.localPosition = new Vector3(0, 0, 20);
-        back.AddComponent<MeshFilter>();
+        back.AddComponent<MeshFilter>().mesh = new Mesh { normals = Enumerable.Repeat(Vector3.back, 4).ToArray(), triangles = new[] { 0, 1, 2, 2, 1, 3 } };
         back.AddComponent<MeshRenderer>();
         back.AddComponent<MeshCollider>();
         back.AddComponent<UVScroller>().ScrollSpeed = 0.1f;
