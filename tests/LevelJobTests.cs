@@ -53,6 +53,7 @@ public class LevelJobTests
         Assert.Contains("Time: 8 s", screen);
         Assert.Contains("First finish", screen);
         Assert.Contains("Gold acquired: 120", screen);
+        Assert.Contains("Camera: (-2.", screen);
         Assert.Equal(120, Saves.Gold);
         Assert.Equal(70, Climb.Best(5));
         Assert.Contains("Scene loaded: LevelSelector", play.Do("click NextButton"));

@@ -68,4 +68,90 @@ public class LevelRuleTests
         Assert.Equal(10, pool.childCount);
         Assert.All(Enumerable.Range(0, pool.childCount), i => Assert.False(pool.GetChild(i).gameObject.activeSelf));
     }
+
+    [Fact]
+    public void Shaft_SawsChainsAndWallsMove_LightningRises_BackgroundScrollsInsideOut_TrailsAndWallDustGo()
+    {
+        using var play = new Play("Level001");
+        play.Do("wait 3.5", "drag 91 256 151 400 0.1", "wait 0.7", "drag 629 256 569 400 0.1", "wait 0.5");
+        _ = play.Screen;
+        play.Do("wait 0.3");
+        var moved = play.Screen.Split('\n').First(l => l.StartsWith("Moved since the last show"));
+        foreach (var part in new[] { "Saw (", "Chain (2.20", "FlyingWall (", "Lightning (" }) Assert.Contains(part, moved);
+        Assert.True(Saves.Get<SpriteRenderer>("Lightning").enabled);
+        var back = GameObject.Find("Background");
+        Assert.True(back.GetComponent<Renderer>().material.mainTextureOffset.y > 0);
+        Assert.Equal(Vector3.forward, back.GetComponent<MeshFilter>().mesh.normals[0]);
+        Assert.InRange(Object.FindObjectsOfType<SpriteRenderer>().Count(r => r.name.EndsWith("Ghost")), 1, 16);
+        play.Do("wait 0.6");
+        Assert.Equal(6, Climb.PoolOf("WallHitParticles").transform.childCount);
+    }
+
+    [Fact]
+    public void Coil_BouncesTheNinjaSlidingDownOntoIt()
+    {
+        using var play = new Play("Level001");
+        play.Do("wait 3.5", "drag 91 256 151 400 0.1", "wait 2.2");
+        Assert.True(Saves.Get<Rigidbody2D>("Ninja").velocity.y > 5, Climb.Ninja(play));
+    }
+
+    [Fact]
+    public void InvisibleLevel_FadesWhatNearsTheCameraCentre()
+    {
+        using var play = new Play("Level004");
+        play.Do("wait 3.5");
+        Assert.InRange(Saves.Get<SpriteRenderer>("Saw").color.a, 0f, 0.5f);
+    }
+
+    [Fact]
+    public void Teleport_HoldInFlightWithSmokeBomb_ReappearsAndExplosionsGoBackToPool()
+    {
+        using var play = new Play("Level001");
+        play.Do("wait 3.5", "drag 91 256 151 400 0.1", "wait 0.7", "drag 629 256 569 400 0.1", "wait 0.7",
+            "drag 91 256 151 400 0.1", "wait 0.7", "drag 629 256 569 400 0.1", "wait 0.1", "hold 360 700 0.5");
+        Assert.Contains("TELEPORTING", Climb.Ninja(play));
+        play.Do("wait 2");
+        Assert.DoesNotContain("TELEPORTING", Climb.Ninja(play));
+        Assert.Equal(6, Climb.PoolOf("Explosion").transform.childCount);
+    }
+
+    [Fact]
+    public void Pause_FreezesClimb_ResumeGoesOnWithMusic_EscapePausesAndStopsIt_QuitThenEscapeLeadsBackToMenu()
+    {
+        using var play = new Play("Level001");
+        play.Do("wait 3.5", "drag 91 256 151 400 0.1", "wait 0.1", "click PauseButton");
+        var ninja = Climb.Ninja(play);
+        play.Do("wait 1");
+        Assert.Equal(ninja, Climb.Ninja(play));
+        play.Do("click ResumeButton", "wait 0.6");
+        Assert.Contains("WALLGRABBING at (2.5", Climb.Ninja(play));
+        Assert.True(Saves.Get<AudioSource>("Music").isPlaying);
+        Assert.Contains("PausePanel", play.Do("key escape", "show"));
+        Assert.False(Saves.Get<AudioSource>("Music").isPlaying);
+        Assert.Contains("Scene loaded: LevelSelector", play.Do("click QuitButton", "key escape"));
+        Assert.Contains("Scene loaded: Menu", play.Do("key escape"));
+    }
+
+    [Fact]
+    public void Tutorial_Dojo2Demo_PickupHidesUntilNowYouTry_SwordTapKillsTheGuard()
+    {
+        using var play = new Play("Dojo002");
+        play.Do("wait 5");
+        Assert.False(Saves.Get<SpriteRenderer>("PowerUpShuriken(Clone)").enabled);
+        play.Do("wait 1.2");
+        Assert.DoesNotContain(Object.FindObjectsOfType<EnemyController>(), e => e.GetComponent<Collider2D>().enabled && Mathf.Abs(e.transform.position.y - 10.9f) < 0.01f);
+        play.Do("wait 2");
+        Assert.Contains("Now you try!", play.Screen);
+        Assert.True(Saves.Get<SpriteRenderer>("PowerUpShuriken(Clone)").enabled && Saves.Get<Collider2D>("PowerUpShuriken(Clone)").enabled);
+    }
+
+    [Fact]
+    public void Tutorial_DemoWatchedOnce_CanBeSkippedNextTime()
+    {
+        using var play = new Play("Dojo001");
+        play.Do("wait 8", "key escape", "click Level_1", "wait 4");
+        Assert.Contains("WatchAndLearnText: Watch and learn", play.Screen);
+        play.Do("click SkipButton", "wait 0.2");
+        Assert.Contains("WatchAndLearnText: Now you try!", play.Screen);
+    }
 }

@@ -122,7 +122,8 @@ public class MenuRuleTests
     public void Share_PaysOnlyOnceADay()
     {
         using var play = new Play("Menu", before: _ => Saves.Levels(4, (4, 50)));
-        play.Do("click ShareButton", "wait 1", "focus", "click CloseRewardButton", "click ShareButton", "wait 6", "click CloseShareButton");
+        var printed = play.Do("click ShareButton", "wait 1", "focus", "click CloseRewardButton", "click ShareButton", "wait 6", "click CloseShareButton");
+        Assert.Contains("EXTRA_TEXT, I'm climbing to the top as a ninja! Can you beat me?)", printed);
         Assert.Equal(20, Saves.Gold);
         Assert.Equal(Saves.Day(), PlayerPrefs.GetString("LastShareDate"));
         Assert.DoesNotContain("RewardResultPanel", play.Screen);
