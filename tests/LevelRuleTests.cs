@@ -154,4 +154,35 @@ public class LevelRuleTests
         play.Do("click SkipButton", "wait 0.2");
         Assert.Contains("WatchAndLearnText: Now you try!", play.Screen);
     }
+
+    [Fact]
+    public void Seeker_StayingLowPastItsDelay_ItFollowsAndKillsTheNinja()
+    {
+        using var play = new Play("Level001");
+        play.Do("wait 3.5", "drag 91 256 151 400 0.1", "wait 0.6");
+        for (int i = 0; i < 8; i++) play.Do("drag 629 256 569 256 0.1", "wait 0.6", "drag 91 256 151 256 0.1", "wait 0.6");
+        play.Do("wait 2.5");
+        Assert.Contains("Ninja: DEAD", play.Screen);
+    }
+
+    [Fact]
+    public void Kusarigama_SlidingDownOntoIt_KillsTheNinja()
+    {
+        using var play = new Play("Level001");
+        play.Do("wait 3.5");
+        for (int i = 0; i < 7; i++) play.Do(i % 2 == 0 ? "drag 91 256 151 400 0.1" : "drag 629 256 569 400 0.1", i == 5 ? "wait 0.4" : "wait 0.7");
+        play.Do("drag 629 256 569 256 0.1", "wait 1.4");
+        Assert.Contains("Ninja: DEAD at (-", play.Screen);
+    }
+
+    [Fact]
+    public void Sword_TapOnTheNinjaRidingTheChainWall_TurnsTheEnemyStarBackOntoItsThrower()
+    {
+        using var play = new Play("Level001");
+        play.Do("wait 3.5");
+        for (int i = 0; i < 5; i++) play.Do(i % 2 == 0 ? "drag 91 256 151 400 0.1" : "drag 629 256 569 400 0.1", "wait 0.7");
+        play.Do("wait 0.4", "tap 552 256", "wait 1");
+        Assert.Contains("Ninja: STATIC", play.Screen);
+        Assert.DoesNotContain(Object.FindObjectsOfType<EnemyController>(), e => e.GetComponent<Collider2D>().enabled && Mathf.Abs(e.transform.position.y - 33f) < 0.01f);
+    }
 }
