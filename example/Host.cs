@@ -56,9 +56,13 @@ public class Host
     void Frame()
     {
         Engine.Step(FrameTime);
+        // A share is the extras put on the intent since the last share, printed once the share sheet starts.
         var calls = AndroidJavaObject.Calls;
-        for (; _sharedSeen < calls.Count; _sharedSeen++)
-            if (calls[_sharedSeen].Contains("startActivity")) Print("Shared: " + string.Join("; ", calls.Skip(_sharedSeen - 9 < 0 ? 0 : _sharedSeen - 9).Take(10).Where(c => c.Contains("putExtra"))));
+        if (calls.Skip(_sharedSeen).Any(c => c.Contains("startActivity")))
+        {
+            Print("Shared: " + string.Join("; ", calls.Skip(_sharedSeen).Where(c => c.Contains("putExtra"))));
+            _sharedSeen = calls.Count;
+        }
     }
 
     /// <summary>Runs one typed command; false once the game has quit.</summary>
