@@ -8,11 +8,11 @@ public class FadeSpriteOutCamera : MonoBehaviour
     /// <summary>
     /// Distance from the camera centre within which the sprite is fully invisible
     /// </summary>
-    public float InvisibleDistance = 2f;
+    private const float _invisibleDistance = 2f;
     /// <summary>
     /// Distance from the camera centre beyond which the sprite is fully visible
     /// </summary>
-    public float VisibleDistance = 4f;
+    private const float _visibleDistance = 4f;
 
     private SpriteRenderer _spriteRenderer;
 
@@ -25,6 +25,6 @@ public class FadeSpriteOutCamera : MonoBehaviour
     {
         float distance = Vector2.Distance(transform.position, Camera.main.transform.position);
         Color color = _spriteRenderer.color;
-        _spriteRenderer.color = new Color(color.r, color.g, color.b, Mathf.InverseLerp(InvisibleDistance, VisibleDistance, distance));
+        _spriteRenderer.color = new Color(color.r, color.g, color.b, Mathf.InverseLerp(_invisibleDistance, _visibleDistance, distance));
     }
 }

@@ -10,15 +10,15 @@ public class GhostSprites : MonoBehaviour
     /// <summary>
     /// Frames between two copies
     /// </summary>
-    public int FramesBetweenGhosts = 2;
+    private const int _framesBetweenGhosts = 2;
     /// <summary>
     /// Seconds a copy takes to fade out and go
     /// </summary>
-    public float FadeTime = 0.25f;
+    private const float _fadeTime = 0.25f;
     /// <summary>
     /// Alpha of a new copy
     /// </summary>
-    public float StartAlpha = 0.5f;
+    private const float _startAlpha = 0.5f;
 
     private SpriteRenderer _spriteRenderer;
     private readonly List<GameObject> _ghosts = new List<GameObject>();
@@ -32,7 +32,7 @@ public class GhostSprites : MonoBehaviour
     void Update()
     {
         _frames++;
-        if (_frames < FramesBetweenGhosts)
+        if (_frames < _framesBetweenGhosts)
         {
             return;
         }
@@ -50,9 +50,9 @@ public class GhostSprites : MonoBehaviour
         ghostRenderer.sortingLayerID = _spriteRenderer.sortingLayerID;
         ghostRenderer.sortingOrder = _spriteRenderer.sortingOrder - 1;
         Color color = _spriteRenderer.color;
-        ghostRenderer.color = new Color(color.r, color.g, color.b, color.a * StartAlpha);
-        ghostRenderer.DOFade(0f, FadeTime);
-        Destroy(ghost, FadeTime);
+        ghostRenderer.color = new Color(color.r, color.g, color.b, color.a * _startAlpha);
+        ghostRenderer.DOFade(0f, _fadeTime);
+        Destroy(ghost, _fadeTime);
         _ghosts.Add(ghost);
     }
 

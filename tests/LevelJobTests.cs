@@ -36,7 +36,12 @@ static class Climb
 
     public static string Ninja(Play play) => play.Screen.Split('\n').First(l => l.StartsWith("Ninja:"));
 
-    public static GameObject PoolOf(string prefab) => PoolManager.Instance.transform.Find(prefab).gameObject;
+    /// <summary>What the pool of the prefab holds, in use or not.</summary>
+    public static GameObject[] Pooled(string prefab)
+    {
+        var holder = PoolManager.Instance.GetComponentsInChildren<Transform>(true).First(t => t.name == prefab);
+        return holder.GetComponentsInChildren<Transform>(true).Where(t => t.parent == holder).Select(t => t.gameObject).ToArray();
+    }
 }
 
 /// <summary>One test a job (10-14), driven as the player drives the game.</summary>
@@ -108,7 +113,6 @@ public class LevelJobTests
         play.Do("wait 3.5", "drag 91 256 151 400 0.1", "wait 0.6", "tap 117 653", "wait 1");
         Assert.Contains("WeaponCounter: 2x", play.Screen);
         Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<EnemyController>(), e => Math.Abs(e.transform.position.y - 9.2f) < 0.01f);
-        var pool = Climb.PoolOf("ShurikenPlayer").transform;
-        Assert.Equal(6, pool.childCount);
+        Assert.Equal(6, Climb.Pooled("ShurikenPlayer").Length);
     }
 }

@@ -64,9 +64,9 @@ public class LevelRuleTests
         for (int i = 0; i < 8; i++) play.Do("tap 700 256", "wait 0.05");
         Assert.Contains("WeaponCounter: 32x", play.Screen);
         play.Do("wait 3");
-        var pool = Climb.PoolOf("ShurikenPlayer").transform;
-        Assert.Equal(10, pool.childCount);
-        Assert.All(Enumerable.Range(0, pool.childCount), i => Assert.False(pool.GetChild(i).gameObject.activeSelf));
+        var pool = Climb.Pooled("ShurikenPlayer");
+        Assert.Equal(10, pool.Length);
+        Assert.All(pool, star => Assert.False(star.activeSelf));
     }
 
     [Fact]
@@ -79,12 +79,12 @@ public class LevelRuleTests
         var moved = play.Screen.Split('\n').First(l => l.StartsWith("Moved since the last show"));
         foreach (var part in new[] { "Saw (", "Chain (2.20", "FlyingWall (", "Lightning (" }) Assert.Contains(part, moved);
         Assert.True(Saves.Get<SpriteRenderer>("Lightning").enabled);
-        var back = GameObject.Find("Background");
+        var back = Saves.Find("Background");
         Assert.True(back.GetComponent<Renderer>().material.mainTextureOffset.y > 0);
         Assert.Equal(Vector3.forward, back.GetComponent<MeshFilter>().mesh.normals[0]);
         Assert.InRange(Object.FindObjectsOfType<SpriteRenderer>().Count(r => r.name.EndsWith("Ghost")), 1, 16);
         play.Do("wait 0.6");
-        Assert.Equal(6, Climb.PoolOf("WallHitParticles").transform.childCount);
+        Assert.Equal(6, Climb.Pooled("WallHitParticles").Length);
     }
 
     [Fact]
@@ -112,7 +112,7 @@ public class LevelRuleTests
         Assert.Contains("TELEPORTING", Climb.Ninja(play));
         play.Do("wait 2");
         Assert.DoesNotContain("TELEPORTING", Climb.Ninja(play));
-        Assert.Equal(6, Climb.PoolOf("Explosion").transform.childCount);
+        Assert.Equal(6, Climb.Pooled("Explosion").Length);
     }
 
     [Fact]

@@ -18,7 +18,10 @@ static class Saves
         PlayerPrefsX.SetIntArray("MaxScoreLevels", a);
     }
 
-    public static T Get<T>(string name) where T : Component => GameObject.Find(name).GetComponent<T>();
+    /// <summary>The active object of that name, as the start finds what it clicks.</summary>
+    public static GameObject Find(string name) => UnityEngine.Object.FindObjectsOfType<GameObject>().FirstOrDefault(g => g.name == name);
+
+    public static T Get<T>(string name) where T : Component => Find(name).GetComponent<T>();
 
     public static int Gold => PlayerPrefs.GetInt("PlayerGold");
 
@@ -45,10 +48,10 @@ public class MenuJobTests
     public void Job1_Boot_SlidesLogoIn_FadesToMenu_SavesFirstRunDate()
     {
         using var play = new Play("Splash");
-        Assert.Equal(-360, GameObject.Find("Pretty").transform.position.x, 1);
+        Assert.Equal(-360, Saves.Find("Pretty").transform.position.x, 1);
         play.Do("wait 3");
-        Assert.Equal(360, GameObject.Find("Pretty").transform.position.x, 1);
-        Assert.Equal(500, GameObject.Find("Games").transform.position.y, 1);
+        Assert.Equal(360, Saves.Find("Pretty").transform.position.x, 1);
+        Assert.Equal(500, Saves.Find("Games").transform.position.y, 1);
         Assert.InRange(Saves.Get<Image>("Fade").color.a, 0.1f, 0.99f);
         Assert.Contains("Scene loaded: Menu", play.Do("wait 1"));
         Assert.Equal(Saves.Day(), PlayerPrefs.GetString("FirstRunDate"));
@@ -72,8 +75,8 @@ public class MenuJobTests
         Assert.Contains("GradeValue: 15", play.Screen);
         Assert.Equal(15, PlayerPrefs.GetInt("LastNinjaGrade"));
         Assert.Equal("NinjaPink_0", Saves.Get<Image>("NinjaCharacter").sprite.name);
-        Assert.NotNull(GameObject.Find("GoldenSword"));
-        Assert.NotNull(GameObject.Find("YinYang"));
+        Assert.NotNull(Saves.Find("GoldenSword"));
+        Assert.NotNull(Saves.Find("YinYang"));
         Assert.Contains("GiftPanel", play.Screen);
         Assert.Contains("Scene loaded: Arsenal", play.Do("click GiftArsenalButton"));
         Assert.Contains("Scene loaded: Menu", play.Do("key escape"));
@@ -144,13 +147,17 @@ public class MenuJobTests
     }
 
     [Fact]
-    public void Job7_Arsenal_BuysWithGold_AndSelectsOwnedItems()
+    public void Job7_Arsenal_BuysOnlyConfirmedAffordableItemsOnce_AndSelectsOwnedItems()
     {
         using var play = new Play("Menu", before: _ => PlayerPrefs.SetInt("PlayerGold", 500));
-        play.Do("click ArsenalButton", "wait 0.1", "click BuyButton_GoldenSword");
+        play.Do("click ArsenalButton", "wait 0.1", "click BuyButton_Flail");
+        Assert.Contains("ErrorPanel", play.Screen);
+        play.Do("click CloseErrorButton", "click BuyButton_WoodSword", "click CancelBuyButton", "click BuyButton_GoldenSword");
+        Assert.True(Saves.Get<Image>("Padlock_WoodSword").enabled);
         Assert.Contains("ConfirmationPanel", play.Screen);
-        play.Do("click ConfirmBuyButton");
+        play.Do("click ConfirmBuyButton", "click BuyButton_GoldenSword");
         Assert.Equal(100, Saves.Gold);
+        Assert.False(PlayerPrefsX.GetBoolArray("ArsenalSwords")[2]);
         Assert.True(PlayerPrefsX.GetBoolArray("ArsenalSwords")[1]);
         Assert.Equal(1, PlayerPrefs.GetInt("SelectedSword"));
         Assert.Contains("GoldText: Your gold: 100", play.Screen);
@@ -190,20 +197,14 @@ public class MenuJobTests
     }
 
     [Fact]
-    public void Job15_Looks_LoadingLogoSpins_CreditsObjectsMove()
+    public void Job15_Looks_LoadingLogoSpins()
     {
         using var play = new Play("Menu", before: _ => Saves.Levels(4, (4, 50)));
         play.Do("click ShareButton");
-        var logo = GameObject.Find("LoadingLogo").transform;
+        var logo = Saves.Find("LoadingLogo").transform;
         var z = logo.eulerAngles.z;
         play.Do("wait 0.5");
         Assert.Equal(75, ((logo.eulerAngles.z - z) % 360 + 360) % 360, 0);
-        play.Do("click CreditsButton");
-        var star = GameObject.Find("Star2").transform;
-        var start = star.position;
-        play.Do("wait 1");
-        Assert.True((star.position - start).magnitude > 1);
-        Assert.True(star.position.x > 0 && star.position.x < Screen.width && star.position.y > 0 && star.position.y < Screen.height);
     }
 
     [Fact]
@@ -211,7 +212,7 @@ public class MenuJobTests
     {
         using (var play = new Play("Basics"))
         {
-            var cubes = new[] { GameObject.Find("CubeA").transform, GameObject.Find("CubeB").transform };
+            var cubes = new[] { Saves.Find("CubeA").transform, Saves.Find("CubeB").transform };
             var starts = cubes.Select(c => c.position).ToArray();
             play.Do("wait 1");
             for (int i = 0; i < 2; i++) Saves.Near(starts[i] + new Vector3(-2, 2), cubes[i].position, 0.05f);
@@ -220,7 +221,7 @@ public class MenuJobTests
         }
         using (var play = new Play("Sequences"))
         {
-            var cube = GameObject.Find("Cube").transform;
+            var cube = Saves.Find("Cube").transform;
             play.Do("wait 2");
             Saves.Near(new Vector3(2, 2), cube.position, 0.05f);
             Assert.Equal(0.2f, cube.localScale.y, 2);

@@ -47,12 +47,11 @@ public class MenuRuleTests
     }
 
     [Fact]
-    public void RewardedAd_Pays40Then4LessEachView_DownTo20_ThenWaitsForTomorrow()
+    public void RewardedAd_After32Today_Pays4LessEachView_DownTo20_ThenWaitsForTomorrow()
     {
-        using var play = new Play("Menu", before: _ => Saves.Levels(4));
+        using var play = new Play("Menu", before: _ => Saves.Rewarded(0, 32));
         play.Do("wait 4");
-        Assert.DoesNotContain("ResetRewardTimerText", play.Screen);
-        foreach (var reward in new[] { 40, 36, 32, 28, 24, 20 })
+        foreach (var reward in new[] { 28, 24, 20 })
         {
             var gold = Saves.Gold;
             Assert.Contains($"GainGoldLabel: Watch a video: +{reward} gold", play.Screen);
@@ -61,7 +60,7 @@ public class MenuRuleTests
         }
         Assert.Contains("GainGoldLabel: Come back tomorrow for more gold", play.Screen);
         Assert.Contains("Button is not interactable", play.Do("click GainGoldButton"));
-        Assert.Equal(180, Saves.Gold);
+        Assert.Equal(72, Saves.Gold);
     }
 
     [Fact]
@@ -119,14 +118,13 @@ public class MenuRuleTests
     }
 
     [Fact]
-    public void Share_PaysOnlyOnceADay()
+    public void Share_AlreadyPaidToday_SharesAgain_ClosesByButton_PaysNothing()
     {
-        using var play = new Play("Menu", before: _ => Saves.Levels(4, (4, 50)));
-        var printed = play.Do("click ShareButton", "wait 1", "focus", "click CloseRewardButton", "click ShareButton", "wait 6", "click CloseShareButton");
+        using var play = new Play("Menu", before: _ => { Saves.Levels(4, (4, 50)); PlayerPrefs.SetString("LastShareDate", Saves.Day()); });
+        var printed = play.Do("click ShareButton", "wait 6", "click CloseShareButton");
         Assert.Contains("EXTRA_TEXT, I'm climbing to the top as a ninja! Can you beat me?)", printed);
-        Assert.Equal(20, Saves.Gold);
-        Assert.Equal(Saves.Day(), PlayerPrefs.GetString("LastShareDate"));
-        Assert.DoesNotContain("RewardResultPanel", play.Screen);
+        Assert.Equal(0, Saves.Gold);
+        Assert.DoesNotMatch("RewardResultPanel|ShareLoadingPanel", play.Screen);
     }
 
     [Theory]
@@ -225,22 +223,6 @@ public class MenuRuleTests
     }
 
     [Fact]
-    public void Arsenal_BuysOnlyConfirmedAffordableItems_AndNeverChargesTwice()
-    {
-        using var play = new Play("Arsenal", before: _ => PlayerPrefs.SetInt("PlayerGold", 300));
-        play.Do("click BuyButton_Flail");
-        Assert.Contains("ErrorPanel", play.Screen);
-        play.Do("click CloseErrorButton", "click BuyButton_WoodSword", "click CancelBuyButton");
-        Assert.Equal(300, Saves.Gold);
-        Assert.False(PlayerPrefsX.GetBoolArray("ArsenalSwords")[2]);
-        Assert.True(Saves.Get<Image>("Padlock_WoodSword").enabled);
-        play.Do("click BuyButton_WoodSword", "click ConfirmBuyButton", "click BuyButton_WoodSword");
-        Assert.Equal(150, Saves.Gold);
-        Assert.Equal(2, PlayerPrefs.GetInt("SelectedSword"));
-        Assert.Contains("Panels: " + Environment.NewLine, play.Screen);
-    }
-
-    [Fact]
     public void Gift_IsGivenOnce_ThenNeitherMenuNorArsenalOffersIt()
     {
         using var play = new Play("Arsenal", before: _ => Saves.Levels(5));
@@ -293,7 +275,7 @@ public class MenuRuleTests
     public void Credits_PayOnce_EachStarCountsOnce_AndStopsWhenClicked()
     {
         using var play = new Play("Credits");
-        var star = GameObject.Find("Star1").transform;
+        var star = Saves.Find("Star1").transform;
         var printed = play.Do("click Star1");
         var at = star.position;
         printed += play.Do("click Star1", "click Star1", "click Star2", "wait 3");

@@ -9,13 +9,12 @@ namespace DG.Tweening
         Unset, Linear,
         InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic,
         InQuart, OutQuart, InOutQuart, InQuint, OutQuint, InOutQuint, InExpo, OutExpo, InOutExpo,
-        InCirc, OutCirc, InOutCirc, InElastic, OutElastic, InOutElastic, InBack, OutBack, InOutBack,
         InBounce, OutBounce, InOutBounce
     }
 
     internal static class Eases
     {
-        /// <summary>Eased position (0..1, may overshoot) of linear position t; Unset is the default OutQuad.</summary>
+        /// <summary>Eased position (0..1) of linear position t; Unset is the default OutQuad.</summary>
         internal static float Evaluate(Ease ease, float t)
         {
             if (ease == Ease.Unset) ease = Ease.OutQuad;
@@ -32,10 +31,7 @@ namespace DG.Tweening
             {
                 case 0: return 1 - MathF.Cos(t * MathF.PI / 2);
                 case 5: return t <= 0 ? 0 : MathF.Pow(2, 10 * (t - 1));
-                case 6: return 1 - MathF.Sqrt(1 - t * t);
-                case 7: return t <= 0 || t >= 1 ? t : -MathF.Pow(2, 10 * (t - 1)) * MathF.Sin((t - 1.075f) * 2 * MathF.PI / 0.3f);
-                case 8: return t * t * (2.70158f * t - 1.70158f);
-                case 9: return 1 - OutBounce(1 - t);
+                case 6: return 1 - OutBounce(1 - t);
                 default: return MathF.Pow(t, family + 1); // Quad, Cubic, Quart, Quint
             }
         }

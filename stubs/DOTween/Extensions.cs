@@ -45,7 +45,7 @@ namespace DG.Tweening
         public static Tweener DOScaleY(this Transform t, float endValue, float duration) =>
             DOTween.F(t, () => t.localScale.y, y => { Vector3 s = t.localScale; s.y = y; t.localScale = s; }, endValue, duration);
 
-        /// <summary>Kills the tweens on this component; complete jumps them to the end and fires OnComplete.</summary>
+        /// <summary>Kills the tweens on this component.</summary>
         public static int DOKill(this Component c, bool complete = false) => DOTween.Kill(c, complete);
 
         public static Tweener DOFade(this SpriteRenderer r, float endValue, float duration) =>

@@ -8,7 +8,7 @@ namespace DG.Tweening
     public delegate void TweenCallback();
     public enum LoopType { Restart, Yoyo }
     public enum RotateMode { Fast, LocalAxisAdd }
-    public enum LogBehaviour { Default, Verbose, ErrorsOnly }
+    public enum LogBehaviour { ErrorsOnly }
 
     /// <summary>A timed animation: delay, then loops of duration, each eased; advanced by TweenManager.</summary>
     public abstract class Tween
@@ -43,13 +43,7 @@ namespace DG.Tweening
             Apply(Eases.Evaluate(ease, p));
         }
 
-        internal void Kill(bool complete)
-        {
-            killed = true;
-            if (!complete || loops < 0 || Dead) return;
-            Goto(Full);
-            onComplete?.Invoke();
-        }
+        internal void Kill() => killed = true;
     }
 
     /// <summary>A tween of one value through a getter and a setter.</summary>
@@ -135,12 +129,12 @@ namespace DG.Tweening
         public static Tweener To(Func<Vector3> getter, Action<Vector3> setter, Vector3 endValue, float duration) => V(null, getter, setter, endValue, duration);
         public static Tweener To(Func<Color> getter, Action<Color> setter, Color endValue, float duration) => C(null, getter, setter, endValue, duration);
 
-        /// <summary>Kills every running tween on target (completing it first if asked); returns how many.</summary>
+        /// <summary>Kills every running tween on target; returns how many (every caller leaves complete false).</summary>
         public static int Kill(object target, bool complete = false)
         {
             int n = 0;
             foreach (Tween t in TweenManager.Active.ToArray())
-                if (!t.killed && !t.inSequence && ReferenceEquals(t.target, target)) { n++; t.Kill(complete); }
+                if (!t.killed && !t.inSequence && ReferenceEquals(t.target, target)) { n++; t.Kill(); }
             return n;
         }
 

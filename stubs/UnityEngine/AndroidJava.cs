@@ -27,8 +27,6 @@ namespace UnityEngine
 
         public T Call<T>(string methodName, params object[] args) => Result<T>(Record(_name + "." + methodName, args));
 
-        public void CallStatic(string methodName, params object[] args) => Record(_name + "." + methodName, args);
-
         public T CallStatic<T>(string methodName, params object[] args) => Result<T>(Record(_name + "." + methodName, args));
 
         /// <summary>A string field gives its own name ("android.content.Intent.EXTRA_TEXT").</summary>

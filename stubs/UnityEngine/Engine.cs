@@ -306,7 +306,6 @@ namespace UnityEngine
             {
                 case float until: return Time.time >= until;
                 case WaitWhile ww: return !ww._predicate();
-                case WaitUntil wu: return wu._predicate();
                 case Coroutine other: return other._done || other._stopped;
                 default: return Time.frameCount >= co._resumeFrame;
             }

@@ -36,15 +36,11 @@ namespace UnityEngine
         }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Clone(original, parent, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.Clone(original, null, position, rotation);
 
         public static T FindObjectOfType<T>() where T : Object => Engine.Find(typeof(T)).Cast<T>().FirstOrDefault();
         public static Object FindObjectOfType(Type type) => Engine.Find(type).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.Find(typeof(T)).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => Engine.Find(type).ToArray();
     }
 
     public class ScriptableObject : Object
@@ -65,10 +61,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, false)
-        {
-            foreach (var t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool rect)
         {
             this.name = name;
@@ -127,7 +119,6 @@ namespace UnityEngine
             return default;
         }
 
-        public static GameObject Find(string name) => Engine.SceneObjects().FirstOrDefault(g => g.name == name);
         public static GameObject FindGameObjectWithTag(string tag) => Engine.SceneObjects().FirstOrDefault(g => g.tag == tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.SceneObjects().Where(g => g.tag == tag).ToArray();
     }
@@ -193,15 +184,10 @@ namespace UnityEngine
         internal Func<bool> _predicate;
         public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
     }
-    public sealed class WaitUntil : YieldInstruction
-    {
-        internal Func<bool> _predicate;
-        public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-    }
 
     public enum Space { World, Self }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         [NonSerialized] internal Transform _parent;
         [NonSerialized] internal readonly List<Transform> _children = new List<Transform>();
@@ -211,20 +197,6 @@ namespace UnityEngine
 
         public Transform parent { get => _parent; set => SetParent(value); }
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => _children.Count;
-        public Transform GetChild(int i) => _children[i];
-        public IEnumerator GetEnumerator() => _children.ToList().GetEnumerator();
-        public Transform Find(string n)
-        {
-            var parts = n.Split('/');
-            var t = this;
-            foreach (var p in parts)
-            {
-                t = t._children.FirstOrDefault(c => c.name == p);
-                if (t == null) return null;
-            }
-            return t;
-        }
 
         public void SetParent(Transform p) => SetParent(p, true);
         public virtual void SetParent(Transform p, bool worldPositionStays)
@@ -260,9 +232,6 @@ namespace UnityEngine
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
-        public Vector3 right { get => rotation * Vector3.right; }
-        public Vector3 up { get => rotation * Vector3.up; }
-        public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -282,7 +251,5 @@ namespace UnityEngine
             if (space == Space.Self) localRotation = localRotation * q;
             else rotation = q * rotation;
         }
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
     }
 }

@@ -45,7 +45,6 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public bool isTrigger;
-        public Vector2 offset;
     }
 
     public class BoxCollider2D : Collider2D
@@ -67,7 +66,6 @@ namespace UnityEngine
     {
         /// <summary>The other collider of the contact.</summary>
         public Collider2D collider { get; internal set; }
-        public GameObject gameObject => collider.gameObject;
         public ContactPoint2D[] contacts { get; internal set; }
     }
 
@@ -122,7 +120,7 @@ namespace UnityEngine
             var t = c.transform;
             Vector3 s = t.lossyScale;
             var s2 = new Vector2(Mathf.Abs(s.x), Mathf.Abs(s.y));
-            var shape = new Shape { C = c, P = (Vector2)t.position + new Vector2(c.offset.x * s.x, c.offset.y * s.y) };
+            var shape = new Shape { C = c, P = (Vector2)t.position };
             if (c is CircleCollider2D circle)
             {
                 shape.R = circle.radius * Mathf.Max(s2.x, s2.y);

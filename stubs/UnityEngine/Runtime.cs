@@ -25,8 +25,8 @@ namespace UnityEngine
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public enum KeyCode { None = 0, Escape = 27, Space = 32, Mouse0 = 323 }
-    public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
+    public enum KeyCode { Escape = 27 }
+    public enum DeviceOrientation { Portrait = 1, PortraitUpsideDown = 2, FaceUp = 5 }
 
     public struct Touch
     {
@@ -77,8 +77,8 @@ namespace UnityEngine
 
     public static class QualitySettings { public static int vSyncCount { get; set; } }
 
-    public enum RuntimePlatform { LinuxPlayer = 13, IPhonePlayer = 8, Android = 11, WindowsPlayer = 2, OSXPlayer = 1 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum RuntimePlatform { LinuxPlayer = 13, IPhonePlayer = 8, Android = 11 }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork = 2 }
     public enum SystemLanguage { English = 10, Portuguese = 28, Spanish = 34, Unknown = 42 }
 
     public static class Application
@@ -183,7 +183,6 @@ namespace UnityEngine
             var file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault() : null;
             return file == null ? null : LoadFile(file);
         }
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
 
         public static T[] LoadAll<T>(string path) where T : Object
         {
@@ -193,12 +192,6 @@ namespace UnityEngine
             var assets = Engine.Assets.Where(p => prefix.Length == 0 || p.Key.StartsWith(prefix + "/")).Select(p => p.Value);
             return assets.Concat(files).OfType<T>().ToArray();
         }
-    }
-
-    public static class Debug
-    {
-        public static bool Verbose = Environment.GetEnvironmentVariable("GAME_DEBUG") == "1";
-        public static void Log(object message) { if (Verbose) Console.Error.WriteLine(message); }
     }
 
     public class TextAsset : Object
@@ -215,7 +208,6 @@ namespace UnityEngine
     {
         public Vector2 mainTextureOffset { get; set; }
         public Vector2 mainTextureScale { get; set; } = Vector2.one;
-        public Color color { get; set; } = Color.white;
         public void SetTextureOffset(string name, Vector2 offset) => mainTextureOffset = offset;
     }
 
@@ -283,8 +275,6 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f;
-        public bool loop;
         public bool isPlaying { get; private set; }
         /// <summary>Stand-in: the clips started, newest last.</summary>
         public readonly List<AudioClip> Played = new List<AudioClip>();
@@ -299,7 +289,6 @@ namespace UnityEngine
         readonly Dictionary<string, object> _parameters = new Dictionary<string, object>();
         public void SetBool(string name, bool value) => _parameters[name] = value;
         public void SetFloat(string name, float value) => _parameters[name] = value;
-        public bool GetBool(string name) => _parameters.TryGetValue(name, out var v) && (bool)v;
     }
 
     /// <summary>Plays for its duration; nothing is drawn.</summary>
@@ -309,7 +298,6 @@ namespace UnityEngine
         float _stopAt = -1f;
         public bool isPlaying => Time.time < _stopAt;
         public void Play() => _stopAt = Time.time + duration;
-        public void Stop() => _stopAt = -1f;
         public bool IsAlive() => isPlaying;
     }
 }

@@ -23,9 +23,6 @@ namespace UnityEngine
             _format = textureFormat;
         }
 
-        public int width => _width;
-        public int height => _height;
-
         public void ReadPixels(Rect source, int destX, int destY) { }
 
         public void Apply() { }

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperCenter = 1, MiddleCenter = 4 }
 
     /// <summary>A UI object's transform: screen pixels, with a size.</summary>
     public class RectTransform : Transform
@@ -114,13 +114,8 @@ namespace UnityEngine.UI
 
     public class Dropdown : Selectable
     {
-        public class OptionData
-        {
-            public string text;
-            public OptionData(string text) { this.text = text; }
-        }
         public class DropdownEvent : UnityEvent<int> { }
-        public List<OptionData> options = new List<OptionData>();
+        public List<string> options = new List<string>();
         public DropdownEvent onValueChanged = new DropdownEvent();
         int _value;
         public int value
@@ -135,8 +130,7 @@ namespace UnityEngine.UI
             }
         }
         public void ClearOptions() { options.Clear(); _value = 0; }
-        public void AddOptions(List<string> list) => options.AddRange(list.Select(s => new OptionData(s)));
-        public void AddOptions(List<OptionData> list) => options.AddRange(list);
+        public void AddOptions(List<string> list) => options.AddRange(list);
     }
 
     public class ScrollRect : MonoBehaviour
@@ -151,7 +145,6 @@ namespace UnityEngine.EventSystems
     public class EventSystem : MonoBehaviour
     {
         public int pixelDragThreshold = 10;
-        public static EventSystem current => Object.FindObjectOfType<EventSystem>();
     }
 }
 
