@@ -19,6 +19,7 @@ public class Host
     readonly TextWriter _out;
     int _sharedSeen;
     Dictionary<GameObject, string> _poses = new Dictionary<GameObject, string>();
+    Dictionary<AudioSource, int> _heard = new Dictionary<AudioSource, int>();
 
     public Host(TextWriter output, string dataDir, RuntimePlatform platform, string scene = "Splash")
     {
@@ -139,7 +140,8 @@ public class Host
         return t.localScale == Vector3.one ? pose : pose + " scaled " + t.localScale;
     }
 
-    /// <summary>What the screen shows: scene, texts, open panels, what moved since the last show, the camera, the ninja, the gold.</summary>
+    /// <summary>What the screen shows and plays: scene, texts, open panels, what moved since the last show, see-through
+    /// pictures, the background's scroll, the sounds since the last show, the camera, the ninja, the gold.</summary>
     public string Show()
     {
         var sb = new StringBuilder();
@@ -153,6 +155,16 @@ public class Host
         var moved = poses.Where(p => _poses.TryGetValue(p.Key, out var before) && before != p.Value).Select(p => p.Key.name + " " + p.Value);
         if (moved.Any()) sb.AppendLine("Moved since the last show: " + string.Join(", ", moved));
         _poses = poses;
+        var faded = GameObject.FindObjectsOfType<SpriteRenderer>().Where(r => r.enabled).Select(r => (r.name, r.color.a))
+            .Concat(GameObject.FindObjectsOfType<Image>().Where(i => i.enabled).Select(i => (i.name, i.color.a)))
+            .Where(p => p.a < 1).Select(p => p.name + FormattableString.Invariant($" {p.a:F2}"));
+        if (faded.Any()) sb.AppendLine("See-through: " + string.Join(", ", faded));
+        foreach (var scroller in GameObject.FindObjectsOfType<UVScroller>())
+            sb.AppendLine(scroller.name + " texture offset: " + scroller.GetComponent<Renderer>().material.mainTextureOffset);
+        var sources = GameObject.FindObjectsOfType<AudioSource>();
+        var sounds = sources.SelectMany(s => s.Played.Skip(_heard.TryGetValue(s, out var n) ? n : 0)).Select(c => c.name);
+        if (sounds.Any()) sb.AppendLine("Sounds: " + string.Join(", ", sounds));
+        _heard = sources.ToDictionary(s => s, s => s.Played.Count);
         if (Camera.main != null) sb.AppendLine("Camera: " + Pose(Camera.main.transform));
         var ninja = GameObject.FindObjectOfType<NinjaController>();
         if (ninja != null)

@@ -181,7 +181,10 @@ public static class LevelScenes
                 saw.AddComponent<FadeSpriteOutCamera>();
                 break;
             case "Coil":
-                Block("Coil", null, x, y, 0.8f, 0.4f).AddComponent<CoilController>().Power = 700;
+                // At rest scale 1 in y, so the squash to 0.5 halves it; the collider is the coil's height.
+                var coil = Block("Coil", null, x, y, 0.8f, 1f);
+                coil.GetComponent<BoxCollider2D>().size = new Vector2(1f, 0.4f);
+                coil.AddComponent<CoilController>().Power = 700;
                 break;
             case "ChainWall":
                 SpecialWall("ChainWall", x, y, 0.6f, 6f, 1.5f);

@@ -10,11 +10,11 @@ public class NativeShare : MonoBehaviour
     private const string _fileName = "Share.png";
 
     /// <summary>
-    /// Sharing is there on phones only.
+    /// Sharing is there where the share sheet opens: Android.
     /// </summary>
     public bool ShareEnabled()
     {
-        return Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer;
+        return Application.platform == RuntimePlatform.Android;
     }
 
     /// <summary>

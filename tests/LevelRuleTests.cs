@@ -88,19 +88,25 @@ public class LevelRuleTests
     }
 
     [Fact]
-    public void Coil_BouncesTheNinjaSlidingDownOntoIt()
+    public void Coil_BouncesTheNinjaSlidingDownOntoIt_AndSquashesToHalfHeight()
     {
         using var play = new Play("Level001");
+        var coil = Saves.Find("Coil").transform;
+        var rest = coil.localScale.y;
         play.Do("wait 3.5", "drag 91 256 151 400 0.1", "wait 2.2");
         Assert.True(Saves.Get<Rigidbody2D>("Ninja").velocity.y > 5, Climb.Ninja(play));
+        play.Do("wait 0.2");
+        Assert.Equal(rest / 2, coil.localScale.y);
     }
 
-    [Fact]
-    public void InvisibleLevel_FadesWhatNearsTheCameraCentre()
+    [Theory]
+    [InlineData("Level004", true)]
+    [InlineData("Level003", false)]
+    public void InvisibleLevel_FadesWhatNearsTheCameraCentre_OtherLevelsDoNot(string level, bool faded)
     {
-        using var play = new Play("Level004");
+        using var play = new Play(level);
         play.Do("wait 3.5");
-        Assert.InRange(Saves.Get<SpriteRenderer>("Saw").color.a, 0f, 0.5f);
+        Assert.Equal(faded, play.Screen.Contains("See-through: Saw 0.0"));
     }
 
     [Fact]

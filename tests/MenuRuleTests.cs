@@ -140,8 +140,9 @@ public class MenuRuleTests
     [Theory]
     [InlineData(RuntimePlatform.Android, 11, true)]
     [InlineData(RuntimePlatform.Android, 10, false)]
+    [InlineData(RuntimePlatform.IPhonePlayer, 11, false)] // no share sheet opens there
     [InlineData(RuntimePlatform.LinuxPlayer, 11, false)]
-    public void ShareButton_OnlyOnPhones_AboveGrade10(RuntimePlatform platform, int grade, bool shown)
+    public void ShareButton_OnlyOnAndroid_AboveGrade10(RuntimePlatform platform, int grade, bool shown)
     {
         using var play = new Play("Menu", platform, _ => Saves.Levels(0, (grade, 0)));
         play.Do("wait 3");
