@@ -217,7 +217,6 @@ public static class MenuScenes
 
         manager.Scroll = Make.UI("LevelScroll", canvas, 360, 560, 720, 900).AddComponent<ScrollRect>();
         var content = Make.UI("Content", manager.Scroll.transform, 0, 0, 720, 18 * 110);
-        manager.Scroll.content = (RectTransform)content.transform;
         var costs = new Dictionary<int, int> { { 7, 100 }, { 9, 150 }, { 10, 200 }, { 11, 250 }, { 12, 300 }, { 13, 350 }, { 14, 400 }, { 15, 450 }, { 16, 500 } };
         for (int level = 1; level <= 16; level++)
             LevelButton(manager, content.transform, "Level_" + level, level, LevelNames[level - 1], costs.TryGetValue(level, out var cost) ? cost : 0, false);

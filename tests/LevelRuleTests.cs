@@ -81,7 +81,7 @@ public class LevelRuleTests
         Assert.True(Saves.Get<SpriteRenderer>("Lightning").enabled);
         var back = Saves.Find("Background");
         Assert.True(back.GetComponent<Renderer>().material.mainTextureOffset.y > 0);
-        Assert.Equal(Vector3.forward, back.GetComponent<MeshFilter>().mesh.normals[0]);
+        Assert.Equal(new Vector3(0, 0, 1), back.GetComponent<MeshFilter>().mesh.normals[0]);
         Assert.InRange(Object.FindObjectsOfType<SpriteRenderer>().Count(r => r.name.EndsWith("Ghost")), 1, 16);
         play.Do("wait 0.6");
         Assert.Equal(6, Climb.Pooled("WallHitParticles").Length);

@@ -42,8 +42,6 @@ namespace DG.Tweening
             if (loopType == LoopType.Yoyo && loop % 2 == 1) p = 1 - p;
             Apply(Eases.Evaluate(ease, p));
         }
-
-        internal void Kill() => killed = true;
     }
 
     /// <summary>A tween of one value through a getter and a setter.</summary>
@@ -134,7 +132,7 @@ namespace DG.Tweening
         {
             int n = 0;
             foreach (Tween t in TweenManager.Active.ToArray())
-                if (!t.killed && !t.inSequence && ReferenceEquals(t.target, target)) { n++; t.Kill(); }
+                if (!t.killed && !t.inSequence && ReferenceEquals(t.target, target)) { n++; t.killed = true; }
             return n;
         }
 

@@ -104,7 +104,6 @@ namespace UnityEngine
         {
             Time.Advance(dt);
             _afterUpdate = false;
-            Input.BeginFrame();
             if (Time.deltaTime > 0) Physics2D.Step(Time.deltaTime);
             foreach (var mb in _behaviours.ToList())
                 if (!mb._started && mb._awoken && Live(mb) && mb.enabled && mb.gameObject.activeInHierarchy)
@@ -323,7 +322,7 @@ namespace UnityEngine
 
         // ---- cloning ----
 
-        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original, Vector3? position, Quaternion? rotation)
         {
             var sourceGo = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -338,7 +337,6 @@ namespace UnityEngine
             }
             finally { _building = was; }
             copy.name = sourceGo.name + "(Clone)";
-            if (parent != null) copy.transform.SetParent(parent, false);
             if (position.HasValue) copy.transform.position = position.Value;
             if (rotation.HasValue) copy.transform.rotation = rotation.Value;
             if (!_building && copy.activeInHierarchy) Activate(copy);

@@ -35,8 +35,8 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject._dontDestroy = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, position, rotation);
+        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, position, rotation);
 
         public static T FindObjectOfType<T>() where T : Object => Engine.Find(typeof(T)).Cast<T>().FirstOrDefault();
         public static Object FindObjectOfType(Type type) => Engine.Find(type).FirstOrDefault();

@@ -13,7 +13,6 @@ namespace UnityEngine
         /// <summary>Degrees per second about z.</summary>
         [field: System.NonSerialized] public float angularVelocity { get; set; }
         [System.NonSerialized] Vector2 _force;
-        [System.NonSerialized] float _torque;
 
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
         {
@@ -21,22 +20,16 @@ namespace UnityEngine
             if (mode == ForceMode2D.Impulse) velocity += force / mass; else _force += force;
         }
 
-        /// <summary>Uses the mass as inertia; the torque turns radians into degrees.</summary>
-        public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force)
+        /// <summary>An impulse, as every caller asks: uses the mass as inertia; the torque turns radians into degrees.</summary>
+        public void AddTorque(float torque, ForceMode2D mode)
         {
-            if (isKinematic) return;
-            if (mode == ForceMode2D.Impulse) angularVelocity += torque / mass * Mathf.Rad2Deg; else _torque += torque;
+            if (!isKinematic) angularVelocity += torque / mass * Mathf.Rad2Deg;
         }
 
         internal void Integrate(float dt)
         {
-            if (!isKinematic)
-            {
-                velocity = (velocity + (Physics2D.gravity * gravityScale + _force / mass) * dt) * (1f / (1f + dt * drag));
-                angularVelocity += _torque / mass * Mathf.Rad2Deg * dt;
-            }
+            if (!isKinematic) velocity = (velocity + (Physics2D.gravity * gravityScale + _force / mass) * dt) * (1f / (1f + dt * drag));
             _force = Vector2.zero;
-            _torque = 0f;
             if (velocity.sqrMagnitude > 0f) transform.position += (Vector3)(velocity * dt);
             if (angularVelocity != 0f) transform.Rotate(new Vector3(0f, 0f, angularVelocity * dt), Space.World);
         }
@@ -73,13 +66,11 @@ namespace UnityEngine
     {
         public Collider2D collider { get; internal set; }
         public float distance { get; internal set; }
-        public Vector2 point { get; internal set; }
     }
 
     public struct LayerMask
     {
-        static readonly string[] _names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
-            "Wall", "SpecialWall", "Ground", "Obstacle", "NeutralObstacle", "WallTop", "Player", "Enemy" };
+        static readonly string[] _names = { "Default", "Wall", "SpecialWall", "Ground", "Obstacle", "NeutralObstacle", "WallTop" };
 
         public static int NameToLayer(string layerName) => layerName == null ? -1 : System.Array.IndexOf(_names, layerName);
         public static int GetMask(params string[] layerNames)
@@ -242,7 +233,7 @@ namespace UnityEngine
                 if (c == null || !c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 var s = ShapeOf(c);
                 if (!RayHit(s, origin, d, distance, out float t) || best.collider != null && t >= best.distance) continue;
-                best = new RaycastHit2D { collider = c, distance = t, point = origin + d * t };
+                best = new RaycastHit2D { collider = c, distance = t };
             }
             return best;
         }

@@ -60,7 +60,6 @@ namespace UnityEngine
         /// <summary>Stand-in: a key released in the coming frame.</summary>
         public static void ReleaseKey(KeyCode key) => _keysUp.Add(key);
 
-        internal static void BeginFrame() { }
         internal static void EndFrame() { _mouseBefore = _mouse; _keysUp.Clear(); }
         internal static void Reset() { _touches = new Touch[0]; _mouse = _mouseBefore = false; _keysUp.Clear(); acceleration = new Vector3(0, -1, 0); deviceOrientation = DeviceOrientation.Portrait; }
     }

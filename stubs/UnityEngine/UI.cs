@@ -135,7 +135,6 @@ namespace UnityEngine.UI
 
     public class ScrollRect : MonoBehaviour
     {
-        public RectTransform content;
         public float verticalNormalizedPosition = 1f;
     }
 }
@@ -168,7 +167,6 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName) => Engine.RequestLoad(Engine.SceneIndex(sceneName));
         public static void LoadScene(int sceneBuildIndex) => Engine.RequestLoad(sceneBuildIndex);
         public static AsyncOperation LoadSceneAsync(string sceneName) { LoadScene(sceneName); return new AsyncOperation(); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { LoadScene(sceneBuildIndex); return new AsyncOperation(); }
     }
 }
 
