@@ -363,7 +363,7 @@ public static class LevelScenes
         back.AddComponent<MeshFilter>().mesh = new Mesh { normals = Enumerable.Repeat(Vector3.back, 4).ToArray(), triangles = new[] { 0, 1, 2, 2, 1, 3 } };
         back.AddComponent<MeshRenderer>();
         back.AddComponent<MeshCollider>();
-        back.AddComponent<UVScroller>().ScrollSpeed = 0.1f;
+        back.AddComponent<UVScroller>().ScrollSpeed = 0.002f;
         back.AddComponent<ReverseNormals>();
     }
 

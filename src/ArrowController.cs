@@ -85,7 +85,7 @@ public class ArrowController : PoolableMonoBehaviour
 	{
 		if (collider.gameObject.tag == "Destructible") {
 			if (this._flying) {
-				Vector3 arrowPos = new Vector3 (this.Direction.x, this.Direction.y, this.transform.position.z);
+				Vector3 arrowPos = new Vector3 (this.Direction.x, this.Direction.y, 0f);
 				// Pushes the arrow half a unit further along its direction so it sits inside what
 				// it hit.
 				transform.position += arrowPos*0.5f;
@@ -112,10 +112,10 @@ public class ArrowController : PoolableMonoBehaviour
 				this._rigidBody.gravityScale = 1;
 				this._rigidBody.isKinematic = false;
 				this._collider.enabled = false;
-				// Gives the arrow a spin and a push back against its direction so it falls away;
-				// Direction.x must not be 0, or the division yields NaN.
+				// Gives the arrow a spin and a push back against its direction so it falls away (a
+				// vertical arrow counts as flying right).
 				this._rigidBody.AddTorque (Random.Range (2f,8f), ForceMode2D.Impulse);
-				this._rigidBody.AddForce (new Vector2 (-Direction.x / Mathf.Abs (Direction.x) * Random.Range (1f, 4f), 0), ForceMode2D.Impulse);
+				this._rigidBody.AddForce (new Vector2 (-Mathf.Sign (Direction.x) * Random.Range (1f, 4f), 0), ForceMode2D.Impulse);
 
 				this._renderer.DOFade(0, 2f);
 			}
@@ -126,7 +126,7 @@ public class ArrowController : PoolableMonoBehaviour
 		            || collider.gameObject.layer.Equals (LayerMask.NameToLayer ("NeutralObstacle"))
 		            || collider.gameObject.layer.Equals (LayerMask.NameToLayer ("WallTop")))) {
 
-			Vector3 arrowPos = new Vector3 (this.Direction.x, this.Direction.y, this.transform.position.z);
+			Vector3 arrowPos = new Vector3 (this.Direction.x, this.Direction.y, 0f);
 			float ratio = 0.5f;
 
 			transform.position += arrowPos*ratio;
@@ -183,9 +183,12 @@ public class ArrowController : PoolableMonoBehaviour
 		transform.localEulerAngles = new Vector3 (0, 0, Mathf.Atan2 (Direction.y, Direction.x) * 180 / Mathf.PI - 90);
 		this._collider.enabled = true;
 		this._renderer.color = new Color (this._renderer.color.r, this._renderer.color.g, this._renderer.color.b, 1f);
-		// Kinematic with no gravity while flying; only a metal bounce turns physics on.
+		// Kinematic with no gravity while flying; only a metal bounce turns physics on, and the
+		// velocity and spin it left are cleared.
 		this._rigidBody.gravityScale = 0;
 		this._rigidBody.isKinematic = true;
+		this._rigidBody.velocity = Vector2.zero;
+		this._rigidBody.angularVelocity = 0;
 	}
 
 	public override void OnRelease (OnReleaseCallback callback)

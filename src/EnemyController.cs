@@ -147,11 +147,11 @@ public class EnemyController : MonoBehaviour
         {
             if (NoReturn)
             {
-                transform.DOMove(transform.position + new Vector3(MovementDirection.x, MovementDirection.y, transform.position.z), MovementDuration).SetEase(EaseType).SetDelay(Delay);
+                transform.DOMove(transform.position + new Vector3(MovementDirection.x, MovementDirection.y, 0f), MovementDuration).SetEase(EaseType).SetDelay(Delay);
             }
             else
             {
-                transform.DOMove(transform.position + new Vector3(MovementDirection.x, MovementDirection.y, transform.position.z), MovementDuration).SetLoops(-1, LoopType.Yoyo).SetEase(EaseType).SetDelay(Delay);
+                transform.DOMove(transform.position + new Vector3(MovementDirection.x, MovementDirection.y, 0f), MovementDuration).SetLoops(-1, LoopType.Yoyo).SetEase(EaseType).SetDelay(Delay);
             }
         }
     }
@@ -305,6 +305,13 @@ public class EnemyController : MonoBehaviour
             if (_copy != null)
             {
                 _copy.SetActive(true);
+                // Deactivating the copy stopped the shooting timer its Awake started; Awake does
+                // not run again, so the timer starts here.
+                EnemyController copy = _copy.GetComponent<EnemyController>();
+                if (copy.ActivateShurikens)
+                {
+                    copy.StartCoroutine(copy.TimerToShotShurikens());
+                }
             }
         }
         else

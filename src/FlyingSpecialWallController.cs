@@ -33,7 +33,7 @@ public class FlyingSpecialWallController : MonoBehaviour
         // before the first leg.
         if (MovementDirection != Vector2.zero)
         {
-            transform.DOMove(transform.position + new Vector3(MovementDirection.x, MovementDirection.y, transform.position.z), MovementDuration).SetLoops(-1, LoopType.Yoyo).SetEase(EaseType).SetDelay(Delay);
+            transform.DOMove(transform.position + new Vector3(MovementDirection.x, MovementDirection.y, 0f), MovementDuration).SetLoops(-1, LoopType.Yoyo).SetEase(EaseType).SetDelay(Delay);
         }
     }
 

@@ -661,9 +661,9 @@ public class NinjaController : MonoBehaviour
 							// A wall within 1 unit on the right pushes left, and a wall within 1
 							// unit on the left pushes right; the right wall is checked first.
 							if (right <= 1) {
-								_rigidBody.AddForce(new Vector3(0.5f, 0f, 0f), ForceMode2D.Impulse);
-							} else if (left <= 1) {
 								_rigidBody.AddForce(new Vector3(-0.5f, 0f, 0f), ForceMode2D.Impulse);
+							} else if (left <= 1) {
+								_rigidBody.AddForce(new Vector3(0.5f, 0f, 0f), ForceMode2D.Impulse);
 							}
 						}
 					}
@@ -884,8 +884,7 @@ public class NinjaController : MonoBehaviour
     }
 
     /// <summary>
-    /// Fixes a ninja that stays touching a wall while marked as flying, such as after the
-    /// wall-push, so it grips again.
+    /// Fixes a ninja that stays touching a wall while marked as flying, so it grips again.
     /// </summary>
     private void OnCollisionStay2D(Collision2D collision)
     {
@@ -1541,8 +1540,7 @@ public class NinjaController : MonoBehaviour
     /// <summary>
     /// Reads a drag as a jump; only a standing ninja or a ninja on a wall can jump, and from a wall
     /// only away from it. With the camera upside down the drag is mirrored first so screen gestures
-    /// still match the world. A zero horizontal drag gives direction NaN rounded to an int, so that
-    /// case relies on the ground state to stay valid.
+    /// still match the world. A purely vertical drag counts as a drag to the right.
     /// </summary>
     private bool CheckForJump(Vector2 dragVector, out int direction, out float powerFactor)
     {
@@ -1557,7 +1555,7 @@ public class NinjaController : MonoBehaviour
         {
             // Gives -1 or 1 from the sign of the horizontal drag; the magnitude is dropped, only
             // the side matters.
-            direction = Mathf.RoundToInt(dragVector.x / Mathf.Abs(dragVector.x));
+            direction = (int)Mathf.Sign(dragVector.x);
             // On a right wall only a left jump counts and on a left wall only a right one, so a
             // drag into the wall is ignored.
             if (_state == stateEnum.GROUND || (direction == -1 && _currentWall == wallEnum.RIGHT) || (direction == 1 && _currentWall == wallEnum.LEFT))

@@ -22,9 +22,9 @@ public class ObstacleSawController : MonoBehaviour {
             if (NoReturn) {                
                 // NoReturn moves the saw once by MovementDirection; otherwise it ping-pongs
                 // forever between start and target.
-                this.transform.DOMove(this.transform.position + new Vector3(MovementDirection.x, MovementDirection.y, this.transform.position.z), MovementDuration).SetEase(EaseType).SetDelay(Delay);
+                this.transform.DOMove(this.transform.position + new Vector3(MovementDirection.x, MovementDirection.y, 0f), MovementDuration).SetEase(EaseType).SetDelay(Delay);
             } else {
-                this.transform.DOMove(this.transform.position + new Vector3(MovementDirection.x, MovementDirection.y, this.transform.position.z), MovementDuration).SetLoops(-1, LoopType.Yoyo).SetEase(EaseType).SetDelay(Delay);
+                this.transform.DOMove(this.transform.position + new Vector3(MovementDirection.x, MovementDirection.y, 0f), MovementDuration).SetLoops(-1, LoopType.Yoyo).SetEase(EaseType).SetDelay(Delay);
             }
         }
     }

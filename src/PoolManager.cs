@@ -121,11 +121,11 @@ public class PoolManager : SingletonMonoBehaviour<PoolManager>
             }
         }
         
-        // Example: InitialQuantity 5, IncreaseQuantity 3, and 6 queued after a release leaves 3
-        // queued, fewer than the initial count.
+        // Gives back up to IncreaseQuantity objects, never going below the initial count. Example:
+        // InitialQuantity 5, IncreaseQuantity 3, and 6 queued after a release leaves 5 queued.
         if (shrink && _pools[pool].Count > initialQuantity)
         {
-            for (var i = 0; i < increase; i++)
+            for (var i = 0; i < increase && _pools[pool].Count > initialQuantity; i++)
             {
                 var releaseObject = _pools[pool].Dequeue();
                 Destroy(releaseObject);

@@ -96,7 +96,7 @@ public class ShurikenController : PoolableMonoBehaviour
         	{
 				// The nudge lands the star visibly inside the enemy before it is copied, so the
 				// clone starts already embedded.
-				Vector3 tempDir = new Vector3(Direction.x, Direction.y, transform.position.z);
+				Vector3 tempDir = new Vector3(Direction.x, Direction.y, 0);
 	    		transform.position += tempDir * 0.25f;
 	            _collider.enabled = false;
 	            _flying = false;
@@ -123,9 +123,9 @@ public class ShurikenController : PoolableMonoBehaviour
 	        	_rigidBody.isKinematic = false;
 	        	_collider.enabled = false;
 	        	_rigidBody.AddTorque(20f, ForceMode2D.Impulse);
-				// Horizontal impulse opposes the travel direction (-sign of Direction.x); if
-				// Direction.x is 0 this divides zero by zero.
-				_rigidBody.AddForce(new Vector2 (-Direction.x/Mathf.Abs(Direction.x) * Random.Range(1f, 2f), Random.Range(3f, 6f)), ForceMode2D.Impulse);
+				// Horizontal impulse opposes the travel direction (-sign of Direction.x; a vertical
+				// throw counts as travelling right).
+				_rigidBody.AddForce(new Vector2 (-Mathf.Sign(Direction.x) * Random.Range(1f, 2f), Random.Range(3f, 6f)), ForceMode2D.Impulse);
 				_renderer.DOFade(0,2);
 	        	if(gameObject.activeSelf)
 	        	{
@@ -140,7 +140,7 @@ public class ShurikenController : PoolableMonoBehaviour
         	collider.gameObject.layer.Equals(LayerMask.NameToLayer("NeutralObstacle")) ||
         	collider.gameObject.layer.Equals(LayerMask.NameToLayer("WallTop"))))
         {
-        	Vector3 tempDir = new Vector3(Direction.x, Direction.y, transform.position.z);
+        	Vector3 tempDir = new Vector3(Direction.x, Direction.y, 0);
         	float movement;
 
         	movement = 0.25f;
@@ -215,7 +215,7 @@ public class ShurikenController : PoolableMonoBehaviour
 	        	_rigidBody.isKinematic = false;
 	        	_collider.enabled = false;
 	        	_rigidBody.AddTorque(20f, ForceMode2D.Impulse);
-				_rigidBody.AddForce(new Vector2 (-Direction.x/Mathf.Abs(Direction.x) * Random.Range(1f, 2f), Random.Range(3f, 6f)), ForceMode2D.Impulse);
+				_rigidBody.AddForce(new Vector2 (-Mathf.Sign(Direction.x) * Random.Range(1f, 2f), Random.Range(3f, 6f)), ForceMode2D.Impulse);
 				_renderer.DOFade(0,2);
 
 				StartCoroutine(TimerToDisable(2f));
@@ -258,6 +258,9 @@ public class ShurikenController : PoolableMonoBehaviour
 		_renderer.color = new Color(_renderer.color.r, _renderer.color.g, _renderer.color.b, 1);
 		_rigidBody.gravityScale = 0;
 		_rigidBody.isKinematic = true;
+		// A bounce off metal leaves velocity and spin behind.
+		_rigidBody.velocity = Vector2.zero;
+		_rigidBody.angularVelocity = 0;
 	}
 
 	public override void OnRelease(OnReleaseCallback callback)

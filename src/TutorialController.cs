@@ -428,6 +428,8 @@ public class TutorialController : MonoBehaviour
         _tapStep = 0;
         _singleTapStep = 0;
         _singleHoldStep = 0;
+        // A drag tween still running would advance the replay's steps when it completes.
+        _tap.transform.DOKill(false);
 
         _ninjaController.gameObject.transform.position = _originalNinjaPosition;
         _ninjaController.gameObject.GetComponent<Rigidbody2D>().velocity = Vector3.zero;

@@ -35,7 +35,7 @@ public class UVScroller : MonoBehaviour
         // Scaling by the texture's y tiling keeps the visible scroll rate the same however many
         // times the texture repeats.
         var scrollVector = new Vector2(0, -1) * toAdd * _renderer.material.mainTextureScale.y * currentCameraSpeed;
-        _UVOffset -= scrollVector * Time.deltaTime;
+        _UVOffset -= scrollVector;
         _renderer.materials[0].SetTextureOffset("_MainTex", _UVOffset);
         _cameraLastPosition = _camera.transform.position.y;
     }

@@ -49,6 +49,15 @@ public class LevelRuleTests
     }
 
     [Fact]
+    public void Drag_StraightUpFromTheGround_JumpsToTheRight()
+    {
+        using var play = new Play("Level001");
+        play.Do("wait 3.5", "drag 91 256 91 400 0.1", "wait 0.1");
+        Assert.Contains("Ninja: MOVING", Climb.Ninja(play));
+        Assert.Equal(7f, Saves.Get<Rigidbody2D>("Ninja").velocity.x);
+    }
+
+    [Fact]
     public void Drag_WithTheMouse_JumpsWhereThereIsNoTouch()
     {
         using var play = new Play("Level001", RuntimePlatform.LinuxPlayer);
@@ -70,6 +79,19 @@ public class LevelRuleTests
     }
 
     [Fact]
+    public void Pool_EnemyStarsBouncedOffTheSaw_ComeBackFlyingStraight()
+    {
+        using var play = new Play("Dojo002");
+        play.Do("wait 9", "tap 360 640");
+        for (int i = 0; i < 1200; i++)
+        {
+            play.Do("wait 0.05");
+            Assert.DoesNotContain(Object.FindObjectsOfType<ShurikenController>(), s => s.GetComponent<Collider2D>().enabled && s.GetComponent<Rigidbody2D>().velocity != Vector2.zero);
+        }
+        Assert.Contains("Ninja: GROUND", Climb.Ninja(play));
+    }
+
+    [Fact]
     public void Shaft_SawsChainsAndWallsMove_LightningRises_BackgroundScrollsInsideOut_TrailsAndWallDustGo()
     {
         using var play = new Play("Level001");
@@ -80,23 +102,27 @@ public class LevelRuleTests
         foreach (var part in new[] { "Saw (", "Chain (2.20", "FlyingWall (", "Lightning (" }) Assert.Contains(part, moved);
         Assert.True(Saves.Get<SpriteRenderer>("Lightning").enabled);
         var back = Saves.Find("Background");
-        Assert.True(back.GetComponent<Renderer>().material.mainTextureOffset.y > 0);
+        var (offset, cameraY) = (back.GetComponent<Renderer>().material.mainTextureOffset.y, Camera.main.transform.position.y);
+        Assert.True(offset > 0);
         Assert.Equal(new Vector3(0, 0, 1), back.GetComponent<MeshFilter>().mesh.normals[0]);
         Assert.InRange(Object.FindObjectsOfType<SpriteRenderer>().Count(r => r.name.EndsWith("Ghost")), 1, 16);
         play.Do("wait 0.6");
         Assert.Equal(6, Climb.Pooled("WallHitParticles").Length);
+        Assert.Equal(0.01f * (Camera.main.transform.position.y - cameraY), back.GetComponent<Renderer>().material.mainTextureOffset.y - offset, 0.001f);
     }
 
     [Fact]
-    public void Coil_BouncesTheNinjaSlidingDownOntoIt_AndSquashesToHalfHeight()
+    public void Coil_BouncesTheNinjaSlidingDownOntoIt_AndSquashesToHalfHeightAndBack()
     {
         using var play = new Play("Level001");
         var coil = Saves.Find("Coil").transform;
         var rest = coil.localScale.y;
         play.Do("wait 3.5", "drag 91 256 151 400 0.1", "wait 2.2");
         Assert.True(Saves.Get<Rigidbody2D>("Ninja").velocity.y > 5, Climb.Ninja(play));
-        play.Do("wait 0.2");
-        Assert.Equal(rest / 2, coil.localScale.y);
+        play.Do("wait 0.08");
+        Assert.Equal(rest / 2, coil.localScale.y, 1);
+        play.Do("wait 0.3");
+        Assert.Equal(rest, coil.localScale.y);
     }
 
     [Theory]
@@ -152,13 +178,31 @@ public class LevelRuleTests
     }
 
     [Fact]
-    public void Tutorial_DemoWatchedOnce_CanBeSkippedNextTime()
+    public void Tutorial_Dojo3GuardKilledInTheDemo_ComesBackAndShoots()
     {
-        using var play = new Play("Dojo001");
-        play.Do("wait 8", "key escape", "click Level_1", "wait 4");
+        using var play = new Play("Dojo003", before: _ => Saves.Levels(2));
+        play.Do("wait 9");
+        Assert.Contains("Now you try!", play.Screen);
+        play.Do("tap 360 640");
+        var shot = false;
+        for (int i = 0; i < 120 && !shot; i++)
+        {
+            play.Do("wait 0.1");
+            shot = Object.FindObjectsOfType<ShurikenController>().Any(s => s.name == "ShurikenEnemy");
+        }
+        Assert.True(shot);
+    }
+
+    [Fact]
+    public void Tutorial_DemoWatchedOnce_CanBeSkippedNextTime_EvenMidDrag()
+    {
+        using var play = new Play("Dojo003", before: _ => Saves.Levels(2));
+        play.Do("wait 9.5", "key escape", "click Level_3", "wait 4.5");
         Assert.Contains("WatchAndLearnText: Watch and learn", play.Screen);
         play.Do("click SkipButton", "wait 0.2");
         Assert.Contains("WatchAndLearnText: Now you try!", play.Screen);
+        play.Do("wait 2.7");
+        Assert.Contains("DragText: Drag", play.Screen);
     }
 
     [Fact]
