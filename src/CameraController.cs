@@ -67,7 +67,7 @@ public class CameraController : MonoBehaviour
 
         // The intro zoom plays only on attempt 1. It starts at size 2 centred on the player, then
         // eases back to the original size and height over 3 s. Following waits for IntroFinished.
-        if(SingletonMonoBehaviour<GameManager>.Instance.Attempt == 1)
+        if(GameManager.Instance.Attempt == 1)
         {
             float originalSize = _camera.orthographicSize;
             Vector3 originalPosition = new Vector3(transform.position.x, _player.transform.position.y + Offset.y, transform.position.z);
@@ -81,7 +81,7 @@ public class CameraController : MonoBehaviour
         else
         {
             // Later attempts skip the intro, so following starts at once.
-            SingletonMonoBehaviour<GameManager>.Instance.IntroFinished = true;
+            GameManager.Instance.IntroFinished = true;
         }
     }
 
@@ -90,7 +90,7 @@ public class CameraController : MonoBehaviour
     /// </summary>
     private void StartAnimationFinished()
     {
-        SingletonMonoBehaviour<GameManager>.Instance.IntroFinished = true;
+        GameManager.Instance.IntroFinished = true;
     }
 
     /// <summary>
@@ -100,7 +100,7 @@ public class CameraController : MonoBehaviour
     {
         // Following stops while paused (timeScale 0) and for good once the end-stage animation
         // begins.
-        if(_player != null && SingletonMonoBehaviour<GameManager>.Instance.IntroFinished == true 
+        if(_player != null && GameManager.Instance.IntroFinished == true 
             && _endStageAnimationBegun == false && Time.timeScale > 0)
         {
             //calculation of position to follow

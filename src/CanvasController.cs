@@ -150,7 +150,7 @@ public class CanvasController : MonoBehaviour
 
         // The PauseText format receives {0} current time, {1} a newline and {2} progression as a
         // whole percent. For example, 0.4237 becomes 42.
-        PauseText.text = String.Format(SingletonMonoBehaviour<I18N>.Instance.Get("PauseText"), _ninjaController.GetCurrentTime(), System.Environment.NewLine, Mathf.RoundToInt(100f * SingletonMonoBehaviour<GameManager>.Instance.GetLevelProgression(_ninjaController.gameObject.transform.position, _ninjaController.GetCurrentTime())));
+        PauseText.text = String.Format(I18N.Instance.Get("PauseText"), _ninjaController.GetCurrentTime(), System.Environment.NewLine, Mathf.RoundToInt(100f * GameManager.Instance.GetLevelProgression(_ninjaController.gameObject.transform.position, _ninjaController.GetCurrentTime())));
         PausePanel.gameObject.SetActive(true);
     }
 

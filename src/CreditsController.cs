@@ -28,7 +28,7 @@ public class CreditsController : MonoBehaviour
             PlayerPrefsX.SetBool("CreditsReward", true);
             // Adds 20 to the stored gold; with no saved gold the total starts from 0.
             PlayerPrefs.SetInt("PlayerGold", PlayerPrefs.GetInt("PlayerGold", 0) + _rewardValue);
-            SingletonMonoBehaviour<GameManager>.Instance.AppliedReward = _rewardValue;
+            GameManager.Instance.AppliedReward = _rewardValue;
         }
 
         _clickedStars = 0;
@@ -57,7 +57,7 @@ public class CreditsController : MonoBehaviour
     public void BackToMenu()
     {
         // CurrentLevel is reset to 0 before returning to the menu.
-        SingletonMonoBehaviour<GameManager>.Instance.CurrentLevel = 0;
+        GameManager.Instance.CurrentLevel = 0;
 
         SceneManager.LoadScene("Menu");
     }
@@ -93,7 +93,7 @@ public class CreditsController : MonoBehaviour
     {
         // Waits 2 s, then resets Attempt to 0 before loading the secret level.
         yield return new WaitForSeconds(2.0f);
-        SingletonMonoBehaviour<GameManager>.Instance.Attempt = 0;
+        GameManager.Instance.Attempt = 0;
         SceneManager.LoadScene("SecretLevel");
     }
 }

@@ -191,7 +191,7 @@ public class EnemyController : MonoBehaviour
                     parameters.Add("enemyProjectile", true);
 
                     // The pool is keyed by the prefab's name.
-                    SingletonMonoBehaviour<PoolManager>.Instance.Borrow(Shuriken.name, parameters);
+                    PoolManager.Instance.Borrow(Shuriken.name, parameters);
                 }
 
                 if (gameObject.activeSelf != false)
@@ -232,7 +232,7 @@ public class EnemyController : MonoBehaviour
         // _dying makes repeated Die calls do nothing.
         if (_dying == false)
         {
-            if (SingletonMonoBehaviour<GameManager>.Instance.WatchAndLearn)
+            if (GameManager.Instance.WatchAndLearn)
             {
                 // In WatchAndLearn, a disabled copy is taken before any death changes are applied,
                 // so it can come back later as a live enemy. Shurikens inside it are removed.
@@ -298,9 +298,9 @@ public class EnemyController : MonoBehaviour
     {
         // In WatchAndLearn, waits until TimeToRefillDojo is reached, checking every frame, then
         // brings back the copy. Otherwise it waits the given delay.
-        if (SingletonMonoBehaviour<GameManager>.Instance.WatchAndLearn)
+        if (GameManager.Instance.WatchAndLearn)
         {
-            yield return new WaitWhile(() => SingletonMonoBehaviour<GameManager>.Instance.TimeToRefillDojo > Time.time);
+            yield return new WaitWhile(() => GameManager.Instance.TimeToRefillDojo > Time.time);
 
             if (_copy != null)
             {

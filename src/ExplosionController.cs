@@ -81,6 +81,6 @@ public class ExplosionController : PoolableMonoBehaviour
         }
 
         // Released by the object's name, which must match the pool key it was borrowed under.
-        SingletonMonoBehaviour<PoolManager>.Instance.Release(gameObject.name, gameObject, false);
+        PoolManager.Instance.Release(gameObject.name, gameObject, false);
     }
 }

@@ -294,7 +294,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 		// string.
 		if (Levels.ContainsValue(name))
 		{			
-			return SingletonMonoBehaviour<I18N>.Instance.Get(name);
+			return I18N.Instance.Get(name);
 		}
 		
 		return string.Empty;

@@ -60,24 +60,24 @@ public class MenuManager : MonoBehaviour {
     private Coroutine _returnFromShare;
 
 	private void Awake () {
-        //Set SingletonMonoBehaviour<GameManager>.Instance sprites
+        //Set GameManager sprites
         DontDestroyOnLoad(GameManager.Instance);
-        SingletonMonoBehaviour<GameManager>.Instance.RegularBow = RegularBow;
-        SingletonMonoBehaviour<GameManager>.Instance.RegularArrow = RegularArrow;
-        SingletonMonoBehaviour<GameManager>.Instance.RegularKatana = RegularKatana;
-        SingletonMonoBehaviour<GameManager>.Instance.RegularShuriken = RegularShuriken;
-        SingletonMonoBehaviour<GameManager>.Instance.GoldenBow = GoldenBow;
-        SingletonMonoBehaviour<GameManager>.Instance.GoldenArrow = GoldenArrow;
-        SingletonMonoBehaviour<GameManager>.Instance.GoldenKatana = GoldenKatana;
-        SingletonMonoBehaviour<GameManager>.Instance.GoldenShuriken = GoldenShuriken;
-        SingletonMonoBehaviour<GameManager>.Instance.SwordfishArrow = SwordfishArrow;
-        SingletonMonoBehaviour<GameManager>.Instance.WoodKatana = WoodKatana;
-        SingletonMonoBehaviour<GameManager>.Instance.StarfishShuriken = StarfishShuriken;
+        GameManager.Instance.RegularBow = RegularBow;
+        GameManager.Instance.RegularArrow = RegularArrow;
+        GameManager.Instance.RegularKatana = RegularKatana;
+        GameManager.Instance.RegularShuriken = RegularShuriken;
+        GameManager.Instance.GoldenBow = GoldenBow;
+        GameManager.Instance.GoldenArrow = GoldenArrow;
+        GameManager.Instance.GoldenKatana = GoldenKatana;
+        GameManager.Instance.GoldenShuriken = GoldenShuriken;
+        GameManager.Instance.SwordfishArrow = SwordfishArrow;
+        GameManager.Instance.WoodKatana = WoodKatana;
+        GameManager.Instance.StarfishShuriken = StarfishShuriken;
         // Magic arrow and bow reuse the regular sprites.
-        SingletonMonoBehaviour<GameManager>.Instance.MagicArrow = RegularArrow;
-        SingletonMonoBehaviour<GameManager>.Instance.MagicBow = RegularBow;
-        SingletonMonoBehaviour<GameManager>.Instance.MagicShuriken = MagicShuriken;
-        SingletonMonoBehaviour<GameManager>.Instance.Flail = Flail;
+        GameManager.Instance.MagicArrow = RegularArrow;
+        GameManager.Instance.MagicBow = RegularBow;
+        GameManager.Instance.MagicShuriken = MagicShuriken;
+        GameManager.Instance.Flail = Flail;
         _checkForAdsAttempt = 0;
 
         _ninjaGradeControl = PlayerPrefs.GetInt("LastNinjaGrade",0);
@@ -135,12 +135,12 @@ public class MenuManager : MonoBehaviour {
 
     public void GoToArsenal(){
         // -1 marks that no level is being played while outside the level scenes.
-        SingletonMonoBehaviour<GameManager>.Instance.CurrentLevel = -1;
+        GameManager.Instance.CurrentLevel = -1;
         SceneManager.LoadScene("Arsenal");
     }
 
     public void GoToCredits(){
-        SingletonMonoBehaviour<GameManager>.Instance.CurrentLevel = -1;
+        GameManager.Instance.CurrentLevel = -1;
         SceneManager.LoadScene("Credits");
     }
 
@@ -149,12 +149,12 @@ public class MenuManager : MonoBehaviour {
     }
 
     public void GoToLevelSelector(){
-        SingletonMonoBehaviour<GameManager>.Instance.CurrentLevel = -1;
+        GameManager.Instance.CurrentLevel = -1;
         SceneManager.LoadScene("LevelSelector");    
     }
 
     public void GoToOptions(){
-        SingletonMonoBehaviour<GameManager>.Instance.CurrentLevel = -1;
+        GameManager.Instance.CurrentLevel = -1;
         SceneManager.LoadScene("Options");  
     }
 

@@ -21,7 +21,7 @@ public class OptionsController : MonoBehaviour {
     /// Resets the level to 0 before returning to the menu.
     /// </summary>
     public void GoBack() {
-        SingletonMonoBehaviour<GameManager>.Instance.CurrentLevel = 0;
+        GameManager.Instance.CurrentLevel = 0;
         SceneManager.LoadScene("Menu");
     }
 
@@ -63,7 +63,7 @@ public class OptionsController : MonoBehaviour {
         UILanguageDropDown.ClearOptions();
         UILanguageDropDown.AddOptions(languagesName);
         // Gets -1 when the current language is not listed here.
-        UILanguageDropDown.value = FindLangIndexByKey(SingletonMonoBehaviour<I18N>.Instance.Lang);
+        UILanguageDropDown.value = FindLangIndexByKey(I18N.Instance.Lang);
     }
 
     private int FindLangIndexByKey(string key) {
@@ -92,9 +92,9 @@ public class OptionsController : MonoBehaviour {
 
     public void OnLangDropDownChange() {
         // Reloads and notifies observers only when the chosen language actually differs.
-        if (_languages[UILanguageDropDown.value].Key != SingletonMonoBehaviour<I18N>.Instance.Lang) {
-            SingletonMonoBehaviour<I18N>.Instance.LoadLanguage(_languages[UILanguageDropDown.value].Key);
-            SingletonMonoBehaviour<Observer>.Instance.OnLanguageChanged(this);
+        if (_languages[UILanguageDropDown.value].Key != I18N.Instance.Lang) {
+            I18N.Instance.LoadLanguage(_languages[UILanguageDropDown.value].Key);
+            Observer.Instance.OnLanguageChanged(this);
         }
     }
 
@@ -102,7 +102,7 @@ public class OptionsController : MonoBehaviour {
     /// Saves on disable, which also covers leaving the scene.
     /// </summary>
     void OnDisable() {
-        PlayerPrefs.SetString("UILang", SingletonMonoBehaviour<I18N>.Instance.Lang);
+        PlayerPrefs.SetString("UILang", I18N.Instance.Lang);
         PlayerPrefs.SetFloat("Options_EffectsVolume", EffectsVolumeSlider.value);
         PlayerPrefs.SetFloat("Options_MusicVolume", MusicVolumeSlider.value);
     }

@@ -57,7 +57,7 @@ public class SeekerEnemyController : MonoBehaviour {
 		var playerState = _player.GetState();
 
 		// Don't do anything if there is not a level started
-		if (SingletonMonoBehaviour<GameManager>.Instance.LevelStarted && !_finished)
+		if (GameManager.Instance.LevelStarted && !_finished)
 		{
 			// While the player is not dead or respawning
 			if (playerState != NinjaController.stateEnum.DEAD &&
@@ -112,7 +112,7 @@ public class SeekerEnemyController : MonoBehaviour {
 						{ "direction", (_target - this.transform.position).normalized },
 						{ "enemyProjectile", true }
 					};
-					SingletonMonoBehaviour<PoolManager>.Instance.Borrow(Shuriken.name, data);
+					PoolManager.Instance.Borrow(Shuriken.name, data);
 					// The coroutine clears _shotShurikens before its first yield, so only one
 					// shuriken is fired per 0.2 s.
 					StartCoroutine(TimerToShotShurikens());

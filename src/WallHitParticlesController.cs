@@ -20,7 +20,7 @@ public class WallHitParticlesController : PoolableMonoBehaviour {
 		if (gameObject.activeSelf == true &&
 		    !_particleSystem.IsAlive()) {
 			// The object's name is used as the pool key, so it must not be changed.
-			SingletonMonoBehaviour<PoolManager>.Instance.Release (gameObject.name, gameObject, false);
+			PoolManager.Instance.Release (gameObject.name, gameObject, false);
 		}
 	}
 
