@@ -45,11 +45,11 @@ public class ArrowController : PoolableMonoBehaviour
 		this._originalScale = this.transform.localScale;
 		this._audioSource = GetComponent <AudioSource> ();
 
-		bool applied;
-		// If no arrow skin is applied, the Fire child is hidden.
-		GameManager.Instance.LoadSkin (this.gameObject, "ArrowPlayer", out applied);
+		bool specialEffects;
+		// Without the special-effects arrow skin, the Fire child is hidden.
+		GameManager.Instance.LoadSkin (this.gameObject, "ArrowPlayer", out specialEffects);
 
-		if (!applied && this.Fire != null) {
+		if (!specialEffects && this.Fire != null) {
 			this.Fire.SetActive(false);
 		}
 	}
@@ -85,10 +85,10 @@ public class ArrowController : PoolableMonoBehaviour
 	{
 		if (collider.gameObject.tag == "Destructible") {
 			if (this._flying) {
-				Vector3 arrowPos = new Vector3 (this.Direction.x, this.Direction.y, 0f);
+				Vector3 dir = new Vector3 (this.Direction.x, this.Direction.y, 0f);
 				// Pushes the arrow half a unit further along its direction so it sits inside what
 				// it hit.
-				transform.position += arrowPos*0.5f;
+				transform.position += dir*0.5f;
 
 				this._collider.enabled = false;
 				this._flying = false;
@@ -126,10 +126,10 @@ public class ArrowController : PoolableMonoBehaviour
 		            || collider.gameObject.layer.Equals (LayerMask.NameToLayer ("NeutralObstacle"))
 		            || collider.gameObject.layer.Equals (LayerMask.NameToLayer ("WallTop")))) {
 
-			Vector3 arrowPos = new Vector3 (this.Direction.x, this.Direction.y, 0f);
+			Vector3 dir = new Vector3 (this.Direction.x, this.Direction.y, 0f);
 			float ratio = 0.5f;
 
-			transform.position += arrowPos*ratio;
+			transform.position += dir*ratio;
 
 			GameObject auxGameObject = new GameObject("AuxObject");
 			auxGameObject.transform.SetParent(collider.transform);

@@ -20,12 +20,9 @@ public class I18N : SingletonMonoBehaviour<I18N> {
 
         var file = (TextAsset)Resources.Load("I18N/" + lang);
 
-        string dataAsJson = "";
-        dataAsJson = file.text;
-
         // Format: key=value per line, split at the first '=', lines starting with # skipped,
         // literal \n turned into a newline. A duplicate key makes Add throw.
-        var lines = dataAsJson.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
+        var lines = file.text.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
 
         for (int i = 0; i < lines.Length; i++) {
             if (lines[i].IndexOf("=") >= 0 && !lines[i].StartsWith("#")) {

@@ -450,11 +450,11 @@ public class MenuManager : MonoBehaviour {
     {
         var path = Application.persistentDataPath + "/test.png";
         // Every behaviour on the title except the Text is turned off before the test capture.
-        foreach(MonoBehaviour i in Title.GetComponents<MonoBehaviour>() )
+        foreach(MonoBehaviour behaviour in Title.GetComponents<MonoBehaviour>() )
         {
-            if(i.GetType() != typeof(Text))
+            if(behaviour.GetType() != typeof(Text))
             {
-                i.enabled = false;
+                behaviour.enabled = false;
             }
         }
         Title.text =  path;
@@ -463,11 +463,11 @@ public class MenuManager : MonoBehaviour {
         
     }
 
-    IEnumerator PrintScreenTestCoroutine(string n) {
+    IEnumerator PrintScreenTestCoroutine(string path) {
         // The capture waits for the end of the frame, so the title change above appears in the
         // image.
         yield return new WaitForEndOfFrame();
-        Application.CaptureScreenshot(n);
+        Application.CaptureScreenshot(path);
     }
 
 

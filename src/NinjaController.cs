@@ -299,12 +299,12 @@ public class NinjaController : MonoBehaviour
 			
 			// Facing upside down in portrait means the player has physically turned the phone, so
 			// the camera goes back to normal; otherwise the camera is rotated 180 degrees.
-			bool flat = Input.deviceOrientation.Equals(DeviceOrientation.PortraitUpsideDown);
+			bool portraitUpsideDown = Input.deviceOrientation.Equals(DeviceOrientation.PortraitUpsideDown);
 			
-			if (!_upsidedownCamera && !flat) {
+			if (!_upsidedownCamera && !portraitUpsideDown) {
 				Camera.main.transform.DORotate(new Vector3(0f, 0f, 180f), quick ? 1f : 3f, RotateMode.Fast);
 				_upsidedownCamera = true;
-			} else if (_upsidedownCamera && flat) {
+			} else if (_upsidedownCamera && portraitUpsideDown) {
 				Camera.main.transform.DORotate(new Vector3(0f, 0f, 0f), quick ? 1f : 3f, RotateMode.Fast);
 				_upsidedownCamera = false;
 			}
@@ -674,8 +674,8 @@ public class NinjaController : MonoBehaviour
 
 	private void LateUpdate() {
 		// Update the sprites
-		var n1 = _spriteRenderer.sprite.name.Substring(_spriteRenderer.sprite.name.IndexOf('_'));
-		var spriteName = this._spritePrefix + n1;
+		var spriteSuffix = _spriteRenderer.sprite.name.Substring(_spriteRenderer.sprite.name.IndexOf('_'));
+		var spriteName = this._spritePrefix + spriteSuffix;
 		Sprite newSprite = Array.Find(this._skins, item => item.name == spriteName);
 		_spriteRenderer.sprite = newSprite;
 	}

@@ -104,12 +104,12 @@ public class SeekerEnemyController : MonoBehaviour {
 				// Throw a Shuriken whenever we are allowed to
 				if (_shotShurikens)
 				{
-					Vector3 _target = _player.transform.position;
+					Vector3 targetPosition = _player.transform.position;
 
 					Hashtable data = new Hashtable()
 					{
 						{ "position", this.transform.position },
-						{ "direction", (_target - this.transform.position).normalized },
+						{ "direction", (targetPosition - this.transform.position).normalized },
 						{ "enemyProjectile", true }
 					};
 					PoolManager.Instance.Borrow(Shuriken.name, data);

@@ -38,9 +38,9 @@ public class ShurikenController : PoolableMonoBehaviour
         disablingTail = false;
         if(gameObject.name.Contains("Player"))
         {
-            bool skinFound;
-            GameManager.Instance.LoadSkin(gameObject, "ShurikenPlayer", out skinFound);
-            if(!skinFound){
+            bool specialEffects;
+            GameManager.Instance.LoadSkin(gameObject, "ShurikenPlayer", out specialEffects);
+            if(!specialEffects){
 				if(Tail!=null)
 	            	Tail.SetActive(false);
 	            if(Torch!=null)

@@ -118,12 +118,12 @@ public class TouchManager : SingletonMonoBehaviour<TouchManager>
 			}
 			// Counts touches handled this frame, both new and already tracked. The loop stops once
 			// this reaches the tracking cap.
-			int num = 0;
+			int handledTouches = 0;
 			for (int i = 0; i < Input.touchCount; i++)
 			{
 				// A new drag starts only on Began and only while fewer than the cap are tracked.
 				// Extra fingers are ignored.
-				if ((float)_dragTouchId.Count < _maxTouchesToTrack && Input.touches[i].phase == TouchPhase.Began)
+				if (_dragTouchId.Count < _maxTouchesToTrack && Input.touches[i].phase == TouchPhase.Began)
 				{
 					_dragTouchId.Add(Input.touches[i].fingerId);
 					_dragStartPosition.Add(Input.touches[i].position);
@@ -131,33 +131,33 @@ public class TouchManager : SingletonMonoBehaviour<TouchManager>
 					_dragPhase.Add(DragPhaseEnum.BEGAN);
 					_dragClock.Add(new ClockManager(_maxTimeToInputDrag));
 					_totalDragDuration.Add(0f);
-					num++;
+					handledTouches++;
 				}
 				else if (_dragTouchId.Count > 0 && _dragTouchId.Contains(Input.touches[i].fingerId))
 				{
-					int num2 = _dragTouchId.IndexOf(Input.touches[i].fingerId);
-					if (Input.touches[i].phase == TouchPhase.Ended || Input.touches[i].phase == TouchPhase.Canceled || (_dragClock.Count >= num2 && _dragClock[num2] != null && _dragClock[num2].Expired()))
+					int dragIndex = _dragTouchId.IndexOf(Input.touches[i].fingerId);
+					if (Input.touches[i].phase == TouchPhase.Ended || Input.touches[i].phase == TouchPhase.Canceled || (_dragClock.Count >= dragIndex && _dragClock[dragIndex] != null && _dragClock[dragIndex].Expired()))
 					{
 						// Once ENDED, the end position and duration are frozen, and later Ended or
 						// expiry events for the same finger change nothing.
-						if (_dragPhase.Count > num2 && _dragPhase[num2] != DragPhaseEnum.ENDED)
+						if (_dragPhase.Count > dragIndex && _dragPhase[dragIndex] != DragPhaseEnum.ENDED)
 						{
-							_dragEndPosition[num2] = Input.touches[i].position;
-							_dragPhase[num2] = DragPhaseEnum.ENDED;
-							if (_dragClock[num2] != null)
+							_dragEndPosition[dragIndex] = Input.touches[i].position;
+							_dragPhase[dragIndex] = DragPhaseEnum.ENDED;
+							if (_dragClock[dragIndex] != null)
 							{
-								_totalDragDuration[num2] = _dragClock[num2].CurrentTimer();
+								_totalDragDuration[dragIndex] = _dragClock[dragIndex].CurrentTimer();
 							}
-							_dragClock[num2] = null;
+							_dragClock[dragIndex] = null;
 						}
 					}
-					else if (_dragPhase.Count > num2 && _dragPhase[num2] != DragPhaseEnum.ENDED)
+					else if (_dragPhase.Count > dragIndex && _dragPhase[dragIndex] != DragPhaseEnum.ENDED)
 					{
-						_dragPhase[num2] = DragPhaseEnum.DRAGGING;
+						_dragPhase[dragIndex] = DragPhaseEnum.DRAGGING;
 					}
-					num++;
+					handledTouches++;
 				}
-				if ((float)num >= _maxTouchesToTrack)
+				if (handledTouches >= _maxTouchesToTrack)
 				{
 					break;
 				}
