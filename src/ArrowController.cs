@@ -25,9 +25,6 @@ public class ArrowController : PoolableMonoBehaviour
 
 	// Constants
 	private const float _forceUp                      = 1000f;
-	/// <summary>
-	/// Also used as the volume of the metal hit sound.
-	/// </summary>
 	private const float _minimunTimeToCollideWithWalls = 0.2f;
 
 	// Others
@@ -106,7 +103,7 @@ public class ArrowController : PoolableMonoBehaviour
 			collider.gameObject.GetComponent <EnemyController> ().Die ();
 		} else if (collider.gameObject.layer.Equals (LayerMask.NameToLayer ("Obstacle"))) {
 			if (this._flying) {
-				this._audioSource.PlayOneShot (MetalHit, _minimunTimeToCollideWithWalls);
+				this._audioSource.PlayOneShot (MetalHit, 0.2f);
 
 				this._flying = false;
 				this._rigidBody.gravityScale = 1;

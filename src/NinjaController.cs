@@ -333,7 +333,7 @@ public class NinjaController : MonoBehaviour
     private void Update()
     {
     	// Bonus level has no deaths, so it ends by time
-    	if (GameManager.Instance.LevelStarted && _bonus && _state != stateEnum.INACTIVE && Time.time - _startTime > 79f) {
+    	if (GameManager.Instance.LevelStarted && _bonus && _state != stateEnum.INACTIVE && Time.time - _startTime > GameManager.BonusLevelDuration) {
 			EndLevelInactivate();    		
     	    // Simulate the roof reached, to show message at the end of the level
     		RoofHit();
@@ -373,8 +373,8 @@ public class NinjaController : MonoBehaviour
 							if (_dragsToIgnore.Count == 0 || !_dragsToIgnore.Contains(TouchManager.Instance.DragTouchId[i]))
 							{
 						    	// A squash on touch-down gives feedback before the drag is
-						    	// resolved; it lasts 5 times the tolerance percentage, 0.5 s.
-						    	Deformation(_percentageToleranceToConsiderDrag * 5f);
+						    	// resolved; each half lasts 0.5 s.
+						    	Deformation(0.5f);
 							}
 						}
                 	} else {
@@ -613,7 +613,7 @@ public class NinjaController : MonoBehaviour
 					_onAir = true;
 				}		
 				// Vertical Speed
-				if (jump || Mathf.RoundToInt(Time.frameCount) % 2 == 0) { // Every two frames
+				if (jump || Time.frameCount % 2 == 0) { // Every two frames
 					_animator.SetFloat("VerticalSpeed", _rigidBody.velocity.y);
 				}
 			}
@@ -829,7 +829,7 @@ public class NinjaController : MonoBehaviour
 		        // Squash only when landing on the other wall, not when touching the same wall
 		        // again.
 		        if (playHitWallSound && oldWallDirection != _currentWall) {
-			        Deformation(_percentageToleranceToConsiderDrag);
+			        Deformation(0.1f);
 		        }
 	        }
         }
@@ -901,7 +901,7 @@ public class NinjaController : MonoBehaviour
 		// spawn drop is silent.
 		_state = stateEnum.GROUND;
 		if (_startTime >= 0f) {
-	    	Deformation(_percentageToleranceToConsiderDrag);
+	    	Deformation(0.1f);
             _audioSource.PlayOneShot(GroundHitSound, 0.3f);
 		}
     }
@@ -926,8 +926,7 @@ public class NinjaController : MonoBehaviour
             ShowWeaponQuantity(true, arrowsPowerUp);        
             pickedUp = true;
 		} else if (tag.Equals("PowerUpSmokeBomb")) {
-	        // Volume 0.2, taken from the teleport hold time constant.
-	        _audioSource.PlayOneShot(PowerUpSmokeBombSound, _timeToHoldForTeleport);
+	        _audioSource.PlayOneShot(PowerUpSmokeBombSound, 0.2f);
 			_smokeBombClock = new ClockManager(_powerUpSmokeBombTime);
 			SmokeActiveIndicator.SetActive(true);
             pickedUp = true;
@@ -998,7 +997,7 @@ public class NinjaController : MonoBehaviour
             SmokeActiveIndicator.SetActive(false);
             
             // Kil ninja!
-            FadeNinja(_timeToHoldForTeleport);
+            FadeNinja(0.2f);
 
             // Deactivate collider
             _collider.enabled = false;
@@ -1280,7 +1279,7 @@ public class NinjaController : MonoBehaviour
 		}
 		
         // Play FinishLevelSound
-        _audioSource.PlayOneShot(FinishLevelSound, _timeToHoldForTeleport);
+        _audioSource.PlayOneShot(FinishLevelSound, 0.2f);
     }
 
 	private IEnumerator ShowEndLevelMessage() {
@@ -1311,7 +1310,7 @@ public class NinjaController : MonoBehaviour
             _swordAttackInCooldown = false;
             // Play FX Sound
             _audioSource.PlayOneShot(ArrowJumpSound, 0.5f);
-            _audioSource.PlayOneShot(ArrowJumpFXSound, _timeToHoldForTeleport);
+            _audioSource.PlayOneShot(ArrowJumpFXSound, 0.2f);
             
             // Force zero go
             _rigidBody.velocity = new Vector2(_rigidBody.velocity.x, 0.00001f);
@@ -1637,14 +1636,13 @@ public class NinjaController : MonoBehaviour
 		// up or down; it always moves 0.2 toward the target side.
 		if (position.x == ninjaPosition.x || (Mathf.Abs(position.y - ninjaPosition.y) / Mathf.Abs(position.x - ninjaPosition.x)) > 1.2f) {
 			if (position.y > ninjaPosition.y) {
-				// 0.2 is taken from the teleport hold constant.
-				adjY = _timeToHoldForTeleport;
+				adjY = 0.2f;
 			} else {
 				adjY = -0.2f;
 			}
 		}
 		if (position.x > ninjaPosition.x) {
-			adjX = _timeToHoldForTeleport;
+			adjX = 0.2f;
 		} else {
 			adjX = -0.2f;
 		}
@@ -1752,7 +1750,7 @@ public class NinjaController : MonoBehaviour
 		DOTween.Kill(_canvasController.WeaponCounter);
 		_canvasController.WeaponCounter.color = new Color(_canvasController.WeaponCounter.color.r, _canvasController.WeaponCounter.color.g, _canvasController.WeaponCounter.color.b, 1f);
 		// The counter blinks twice (4 yoyo halves of 0.2 s) and is hidden 2 s later by Update.
-		_canvasController.WeaponCounter.DOFade(0f, _timeToHoldForTeleport).SetLoops(4, LoopType.Yoyo);
+		_canvasController.WeaponCounter.DOFade(0f, 0.2f).SetLoops(4, LoopType.Yoyo);
 		// Floating change
 		if (change != 0) {
 			_canvasController.WeaponChange.text = String.Empty;

@@ -121,9 +121,8 @@ public class SeekerEnemyController : MonoBehaviour {
 				// Rotate Weapon
 				if (_player != null && !_rage && !_finished)
 				{
-					// Radians to degrees; subtracting 90 makes the weapon's local up axis point at
-					// the player.
-					float angle = 57.29578f * Mathf.Atan2(_player.transform.position.y - Weapon.transform.position.y, _player.transform.position.x - Weapon.transform.position.x) - 90;
+					// Subtracting 90 makes the weapon's local up axis point at the player.
+					float angle = Mathf.Rad2Deg * Mathf.Atan2(_player.transform.position.y - Weapon.transform.position.y, _player.transform.position.x - Weapon.transform.position.x) - 90;
 					Weapon.transform.rotation = Quaternion.Euler (new Vector3 (0, 0, angle));
 				}
 			}
