@@ -124,9 +124,7 @@ public class ArrowController : PoolableMonoBehaviour
 		            || collider.gameObject.layer.Equals (LayerMask.NameToLayer ("WallTop")))) {
 
 			Vector3 dir = new Vector3 (this.Direction.x, this.Direction.y, 0f);
-			float ratio = 0.5f;
-
-			transform.position += dir*ratio;
+			transform.position += dir*0.5f;
 
 			GameObject auxGameObject = new GameObject("AuxObject");
 			auxGameObject.transform.SetParent(collider.transform);

@@ -119,7 +119,7 @@ public class NinjaController : MonoBehaviour
         this._dragsToIgnore = new List<int>();
         
         // Original scale
-        this._originalScale = (Vector2)transform.localScale;
+        this._originalScale = transform.localScale;
         
         // Get canvas object
         Canvas canvas = FindObjectOfType<Canvas>();
@@ -435,7 +435,7 @@ public class NinjaController : MonoBehaviour
                 case TouchManager.DragPhaseEnum.ENDED:
 		    		// Back to normal
 			    	DOTween.Kill(transform);
-					transform.DOScale((Vector3)_originalScale, 0.5f);
+					transform.DOScale(_originalScale, 0.5f);
                     if (_state != stateEnum.INACTIVE && _state != stateEnum.DEAD && GameManager.Instance.IntroFinished && !GameManager.Instance.WatchAndLearn && Time.timeScale > 0f)
                     {
                         if (_dragsToIgnore.Count == 0 || !_dragsToIgnore.Contains(TouchManager.Instance.DragTouchId[i]))
@@ -1473,7 +1473,7 @@ public class NinjaController : MonoBehaviour
         transform.rotation = Quaternion.Euler(new Vector3(0, direction == 1 ? 180 : 0, 0));
         // Back to normal
     	DOTween.Kill(transform);
-		transform.DOScale((Vector3)_originalScale, 0.5f);
+		transform.DOScale(_originalScale, 0.5f);
     }
     
     private void ClearPredictionLine() {

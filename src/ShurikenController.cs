@@ -141,10 +141,7 @@ public class ShurikenController : PoolableMonoBehaviour
         	collider.gameObject.layer.Equals(LayerMask.NameToLayer("WallTop"))))
         {
         	Vector3 tempDir = new Vector3(Direction.x, Direction.y, 0);
-        	float movement;
-
-        	movement = 0.25f;
-            transform.position += tempDir * movement;
+            transform.position += tempDir * 0.25f;
 	        
 	        //Parentear al pincho padre
 	        GameObject auxObject = new GameObject("AuxObject");
@@ -251,7 +248,7 @@ public class ShurikenController : PoolableMonoBehaviour
 		_birthTime = Time.time;
 		_flying = true;
 		transform.position = (Vector3)parameters["position"];
-		Direction = (Vector2)((Vector3)parameters["direction"]);
+		Direction = (Vector3)parameters["direction"];
 		_enemyProjectile = (bool)parameters["enemyProjectile"];
 		_collider.enabled = true;
 		// Restores full alpha after an earlier DOFade to 0.

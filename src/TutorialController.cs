@@ -212,8 +212,8 @@ public class TutorialController : MonoBehaviour
                 }
 
                 // When i equals _tapStep, every waypoint has been passed. An empty Taptracker ends
-                // drags at once, but line 274 then indexes Taptracker[0], so the list needs at
-                // least one entry.
+                // drags at once, but the end of the cycle then indexes Taptracker[0], so the list
+                // needs at least one entry.
                 if (_tapStep == i)
                 {
                     DisableTap();

@@ -6,12 +6,6 @@ public class WallHitParticlesController : PoolableMonoBehaviour {
 	private ParticleSystem _particleSystem;
 
 
-
-	public WallHitParticlesController() {
-	}
-
-
-
 	private void Awake() {
 		_particleSystem = GetComponent<ParticleSystem>();
 	}
